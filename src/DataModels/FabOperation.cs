@@ -143,16 +143,6 @@ namespace lornenor.DataModels
     }
 
     /// <summary>
-    /// Type of arc/route segment.
-    /// </summary>
-    public enum ArcSegmentType
-    {
-        Line,
-        CCWArc,
-        CWArc
-    }
-
-    /// <summary>
     /// An arc segment in a route toolpath.
     /// </summary>
     public class ArcSegment

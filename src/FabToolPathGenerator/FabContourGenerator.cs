@@ -128,7 +128,7 @@ namespace lornenor.FabToolPathGenerator
             var cb = CoordinateTransform.NormalToCB(faceNormal);
             // NormalToCB output is overridden below for a face pointing straight down (Z within
             // 1e-6 of -1).
-            double bAngle = cb.bAngle;
+            double bAngle = cb.b;
 
             // handle special case: face pointing straight down
             if (Math.Abs(faceNormal.Z + 1.0) < 1e-6) bAngle = 90.0;

@@ -135,8 +135,8 @@ namespace lornenor.FabToolPathGenerator
         private DrillOp CreateDrillOp(Point3d center, double depth, Vector3d normal, ToolDefinition drillTool)
         {
             var cb = CoordinateTransform.NormalToCB(normal);
-            double cAngle = cb.cAngle;
-            double bAngle = cb.bAngle;
+            double cAngle = cb.c;
+            double bAngle = cb.b;
 
             double stepDown = drillTool.Defaults.StepDown > 0
                 ? drillTool.Defaults.StepDown

@@ -76,8 +76,8 @@ namespace lornenor.FeatureEngine
            
             // BoundingBox is a struct, so assignment copies it.
             BoundingBox = other.BoundingBox;
-            // ParentFaceIndices is not copied and stays empty in the clone.
             ConnectedGeometryIndices = new List<int>(other.ConnectedGeometryIndices);
+            ParentFaceIndices = new List<int>(other.ParentFaceIndices);
         }
 
         public object Clone()
@@ -166,7 +166,7 @@ namespace lornenor.FeatureEngine
                     }
                 }
 
-                this.BossShape = isCylindrical ? BossShape.Cylinder : BossShape.Other;
+                this.BossShape = isCylindrical ? BossShape.Circular : BossShape.Other;
             }
             else if(topFaceCount == 2)
             {
@@ -188,7 +188,7 @@ namespace lornenor.FeatureEngine
                     }
                 }
 
-                this.BossShape = isBox ? BossShape.Box : BossShape.Other;
+                this.BossShape = isBox ? BossShape.Polygonal : BossShape.Other;
             }
 
            

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino;
-using Rhino.DocObjects;
 using Rhino.Geometry;
 
 namespace lornenor.FeatureEngine

@@ -698,7 +698,7 @@ namespace lornenor.FeatureEngine
                 else if (nonBaseFaces.Count == 0)
                 {
                     // No base faces and no non-base faces - this is a step feature (walls form a closed loop)
-                    if (!baseFaces.Any(face => face.IsAssigned))
+                    if (!wallFacesOfModule.Any(face => face.IsAssigned))
                     {
                         Log("-------------------------");
                         Log($"Inner loop creates a Step Pocket (no base, walls closed) with {wallFacesOfModule.Count} wall face(s)");
@@ -1290,7 +1290,8 @@ namespace lornenor.FeatureEngine
                 BoundingBox = BoundingBox.Empty,
                 ConnectedGeometryIndices = baseFacesIndices.Concat(wallFacesIndices).ToList(),
                 maxDepth = 0,
-                ParentFaceIndex = contourFace.FaceIndex
+                ParentFaceIndex = contourFace.FaceIndex,
+                ParentFace = _inputBrep.Faces[contourFace.FaceIndex].DuplicateFace(false)
             };
 
             // Compute BaseFaceInnerLoopIsConcave per base face, per inner loop

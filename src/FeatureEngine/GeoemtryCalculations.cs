@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Rhino;
-using Rhino.DocObjects;
 using Rhino.Geometry;
-using Rhino.Input.Custom;
 
 namespace lornenor.FeatureEngine
 {

@@ -8,14 +8,14 @@ namespace lornenor.FeatureEngine
     /// <summary>
     /// Recognized pocket on a part: floor faces (BaseFaces), wall faces (OtherFaces) and their
     /// union (AllFaces), plus shape and type labels that DetermineProperties fills in only while
-    /// they are still NotSet.
+    /// they are still None.
     /// </summary>
     public class PocketFeature : IFeatureBase, ICloneable
     {
         public int Index { get; set; }
-        public PocketType PocketType { get; set; } = PocketType.NotSet;
-        public PocketBaseShape PocketBaseShape { get; set; } = PocketBaseShape.NotSet;
-        public PocketShape PocketShape { get; set; } = PocketShape.NotSet;
+        public PocketType PocketType { get; set; } = PocketType.None;
+        public PocketBaseShape PocketBaseShape { get; set; } = PocketBaseShape.None;
+        public PocketShape PocketShape { get; set; } = PocketShape.None;
         public bool HasIsland { get; set; } = false;
         public double maxDepth { get; set; } = 0;
         public List<int> FaceIndices { get; set; } = new List<int>();
@@ -86,19 +86,19 @@ namespace lornenor.FeatureEngine
             }
 
             // Determine shape from floor if available
-            if (PocketShape == PocketShape.NotSet && BaseFaces.Count > 0)
+            if (PocketShape == PocketShape.None && BaseFaces.Count > 0)
             {
                 DeterminePocketShape();
             }
 
             // Determine type from floor and loop geometry if available
-            if (PocketType == PocketType.NotSet && BaseFaces.Count > 0 && OtherFaces.Count > 0)
+            if (PocketType == PocketType.None && BaseFaces.Count > 0 && OtherFaces.Count > 0)
             {
                 DeterminePocketType();
             }
 
             // Determine base shape from floor
-            if (PocketBaseShape == PocketBaseShape.NotSet && BaseFaces.Count > 0)
+            if (PocketBaseShape == PocketBaseShape.None && BaseFaces.Count > 0)
             {
                 DeterminePocketBaseShape();
             }

@@ -3,7 +3,6 @@ using System.IO;
 using Grasshopper.Kernel;
 using lornenor.Types;
 using Rhino.Geometry;
-using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 
 namespace lornenor.Params

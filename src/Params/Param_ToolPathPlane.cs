@@ -1,6 +1,5 @@
 using System;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using lornenor.Types;
 

@@ -388,7 +388,7 @@ namespace lornenor.ToolPathGenerator
                 Curve isoCurve = topFace.IsoCurve(0, v);
 
                 Curve[] trimmed = isPlanar
-                    ? ToolPathUtility.TrimCurveByBoundary(isoCurve, outerBoundary, surfacePlane, true)
+                    ? CurveUtility.TrimCurveByBoundary(isoCurve, outerBoundary, surfacePlane, true)
                     : TrimCurveByBoundaryUV(topFace, isoCurve, outerBoundary);
 
                 // More robust approach to handling fragmented curves

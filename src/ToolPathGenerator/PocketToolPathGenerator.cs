@@ -658,7 +658,7 @@ namespace lornenor.ToolPathGenerator
                             bool isInsideAnyHole = false;
                             foreach (var holeCurve in innerBoundaries)
                             {
-                                if (ToolPathUtility.IsPointInsideBoundary(centroid, holeCurve, facePlane))
+                                if (CurveUtility.IsPointInsideBoundary(centroid, holeCurve, facePlane))
                                 {
                                     isInsideAnyHole = true;
                                     break;
@@ -708,7 +708,7 @@ namespace lornenor.ToolPathGenerator
                 if (isoCurve == null) { continue; }
 
                 // 外部境界でトリム（すべてのセグメントを処理）
-                var trimmedByOuter = ToolPathUtility.TrimCurveByBoundary(isoCurve, offsetOuterBoundary, facePlane, true);
+                var trimmedByOuter = CurveUtility.TrimCurveByBoundary(isoCurve, offsetOuterBoundary, facePlane, true);
                 // Rows lying wholly outside the outer boundary are skipped.
                 if (trimmedByOuter.Length == 0) { continue; }
 
@@ -724,7 +724,7 @@ namespace lornenor.ToolPathGenerator
                         var nextParts = new List<Curve>();
                         foreach (var curve in currentParts)
                         {
-                            var trimmedResult = ToolPathUtility.TrimCurveByBoundary(curve, innerBoundary, facePlane, false);
+                            var trimmedResult = CurveUtility.TrimCurveByBoundary(curve, innerBoundary, facePlane, false);
                             nextParts.AddRange(trimmedResult);
                         }
                         currentParts = nextParts;

@@ -7,6 +7,7 @@ using lornenor.FeatureEngine;
 using lornenor.DataModels;
 using lornenor.AllConfig;
 using lornenor.ToolDataModels;
+using lornenor.Utilities;
 
 namespace lornenor.ToolPathGenerator
 {
@@ -210,7 +211,7 @@ namespace lornenor.ToolPathGenerator
             for (int i = 0; i <= 200; i++)
             {
                 Point3d linePoint = edgeStart + dirToCenter * offset;
-                var linePassSegs = ToolPathUtility.TrimCurveByBoundary(
+                var linePassSegs = CurveUtility.TrimCurveByBoundary(
                     new LineCurve(linePoint - lineDir * lineLength, linePoint + lineDir * lineLength),
                     boundaryCrv, facePlane, true);
 
@@ -219,7 +220,7 @@ namespace lornenor.ToolPathGenerator
                 if (linePassSegs == null || linePassSegs.Length == 0)
                 {
                     Point3d innerLinePoint = edgeStart + dirToCenter * (offset - stepOver / 2.0);
-                    var innerPassSegs = ToolPathUtility.TrimCurveByBoundary(
+                    var innerPassSegs = CurveUtility.TrimCurveByBoundary(
                         new LineCurve(innerLinePoint - lineDir * lineLength, innerLinePoint + lineDir * lineLength),
                         boundaryCrv, facePlane, true);
 

@@ -111,7 +111,7 @@ namespace lornenor.Utilities
             return null;
         }
 
-        public static Curve OffsetHoleCurveInward(Curve holeCurve, double toolRadius)
+        public static Curve OffsetHoleCurveInward(this Curve holeCurve, double toolRadius)
         {
             if (holeCurve == null || !holeCurve.IsClosed) return null;
 

@@ -76,8 +76,8 @@ namespace lornenor.Components.Analyze
         }
 
         /// <summary>
-        /// Finds the edges each wall face shares with adjacent walls, skipping those on the baseFace.
-        /// The joined groups become HoleStartCurve and HoleEndCurve.
+        /// Finds the rim edges of the wall faces (edges not shared with another wall), skipping those
+        /// on the baseFace. The joined groups become HoleStartCurve and HoleEndCurve.
         /// </summary>
         private void ComputeHoleBoundaryCurves(HoleFeature hole, List<Brep> wallFaces, Brep? parentFace, Brep? baseFace)
         {
@@ -92,7 +92,7 @@ namespace lornenor.Components.Analyze
                 foreach (var e in baseFace.Edges)
                     boundaryMidpts.Add(e.PointAtNormalizedLength(0.5));
 
-            // Find wall-wall shared edge curves
+            // Find rim edge curves (not shared with another wall)
             var wallWallCurves = new List<Curve>();
             foreach (var wall in wallFaces)
             {
@@ -108,7 +108,7 @@ namespace lornenor.Components.Analyze
                         e.PointAtNormalizedLength(0.5).DistanceTo(midPt) < tol));
                     // Wall-wall matching is quadratic in total edge count, which is acceptable for
                     // the few faces in a hole.
-                    if (adjacent)
+                    if (!adjacent)
                         wallWallCurves.Add(edge.DuplicateCurve());
                 }
             }

@@ -71,7 +71,7 @@ namespace lornenor.Components.Analyze
         }
 
         /// <summary>
-        /// Returns the joined loop of edges shared between walls that do not touch the base face,
+        /// Returns the joined loop of wall edges that touch neither the base face nor another wall,
         /// or null if none qualify.
         /// </summary>
         private Curve ComputePocketOpeningCurve(Brep baseFace, List<Brep> wallFaces)
@@ -91,12 +91,11 @@ namespace lornenor.Components.Analyze
                     var midPt = edge.PointAtNormalizedLength(0.5);
                     // Skip if on baseFace boundary (wall-base shared edge)
                     if (System.Linq.Enumerable.Any(baseBMidpts, p => p.DistanceTo(midPt) < tol)) continue;
-                    // Keep only edges shared between two wall faces
+                    // Skip edges shared between two wall faces
                     bool adjacentToOtherWall = System.Linq.Enumerable.Any(System.Linq.Enumerable.Where(wallFaces, w => w != wall),
                         w => System.Linq.Enumerable.Any(w.Edges, e => e.PointAtNormalizedLength(0.5).DistanceTo(midPt) < tol));
-                    // Only edges that coincide with another wall's edge count, which excludes the
-                    // walls' outer free edges.
-                    if (adjacentToOtherWall)
+                    // Only the walls' outer free edges (the opening) count.
+                    if (!adjacentToOtherWall)
                         topEdgeCurves.Add(edge.DuplicateCurve());
                 }
             }

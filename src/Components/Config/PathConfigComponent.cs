@@ -5,11 +5,7 @@ using System.Windows.Forms;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
-using KUKAprcCore.Helpers;
-using KUKAprcCore.ObjectModel;
-using KUKAprcCore.ObjectModel.Geometry;
 
-using lornenor.RobotTarget;
 using lornenor.Params;
 using lornenor.AllConfig;
 

@@ -9,10 +9,6 @@ using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using Rhino.Collections;
 
-using KUKAprcCore.Helpers;
-using KUKAprcCore.ObjectModel;
-using KUKAprcCore.ObjectModel.Geometry;
-using GH_IO.Serialization;
 
 
 using lornenor.Params;

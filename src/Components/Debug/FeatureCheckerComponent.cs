@@ -8,7 +8,6 @@ using Rhino.Geometry;
 using Rhino;
 using lornenor.Params;
 using lornenor.Types;
-using lornenor.Utils;
 
 namespace lornenor.Components.Debug
 {

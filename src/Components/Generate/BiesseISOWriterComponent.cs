@@ -101,7 +101,7 @@ namespace lornenor.Components.Generate
                     if (!Directory.Exists(directory))
                         Directory.CreateDirectory(directory);
 
-                    string filePath = Path.Combine(directory, name + ".iso");
+                    string filePath = System.IO.Path.Combine(directory, name + ".iso");
                     File.WriteAllText(filePath, iso);
                     // Length counts characters, not encoded bytes, so non-ASCII text makes the
                     // reported figure differ from the file size.

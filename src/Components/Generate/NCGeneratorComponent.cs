@@ -53,7 +53,7 @@ namespace lornenor.Components.Generate
                 // A path without ".nc" has its extension replaced, not appended: "out.txt" becomes
                 // "out.nc".
                 if (!filePath.EndsWith(".nc", StringComparison.OrdinalIgnoreCase))
-                    filePath = Path.ChangeExtension(filePath, ".nc");
+                    filePath = System.IO.Path.ChangeExtension(filePath, ".nc");
 
                 // A failed save is reported as an error but the code is still output below.
                 try { File.WriteAllText(filePath, gcode.ToString()); }

@@ -1,0 +1,53 @@
+// Stand-in for Grasshopper (the host that loads the plug-in): GH_Plane, the goo of a Rhino plane.
+using Rhino.Geometry;
+
+namespace Grasshopper.Kernel.Types
+{
+    public class GH_Plane : GH_Goo<Plane>
+    {
+        public GH_Plane()
+        {
+            m_value = Plane.WorldXY;
+        }
+
+        public GH_Plane(Plane internal_data)
+            : base(internal_data)
+        {
+        }
+
+        public GH_Plane(GH_Plane other)
+            : base(other)
+        {
+        }
+
+        public override bool IsValid => m_value.IsValid;
+
+        public override string TypeName => "Plane";
+
+        public override string TypeDescription => "A 3D plane";
+
+        public override IGH_Goo Duplicate()
+        {
+            return new GH_Plane(m_value);
+        }
+
+        public override string ToString()
+        {
+            return m_value.ToString();
+        }
+
+        public override bool CastFrom(object source)
+        {
+            if (source is IGH_Goo goo)
+            {
+                source = goo.ScriptVariable();
+            }
+            if (source is Plane plane)
+            {
+                m_value = plane;
+                return true;
+            }
+            return false;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for RhinoCommon (Rhino's SDK): Rhino.RhinoApp, command-line output written to the console.
+using System;
+
+namespace Rhino
+{
+    public static class RhinoApp
+    {
+        public static void WriteLine(string message)
+        {
+            Console.WriteLine(message);
+        }
+
+        public static void WriteLine(string format, params object[] args)
+        {
+            Console.WriteLine(format, args);
+        }
+    }
+}
