@@ -27,14 +27,6 @@ namespace Rhino.Geometry
             _arc = arc;
         }
 
-        public Arc Arc => new Arc(new Circle(ArcPlane, _arc.Radius), new Interval(_arc.A0, _arc.A1));
-
-        public double Radius => _arc.Radius;
-
-        public bool IsCompleteCircle => _arc.IsFullCircle;
-
-        internal Plane ArcPlane => new Plane(_arc.Center, _arc.XAxis, _arc.YAxis);
-
         public override Interval Domain
         {
             get => new Interval(_arc.T0, _arc.T1);

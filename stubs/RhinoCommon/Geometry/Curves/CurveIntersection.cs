@@ -22,12 +22,15 @@ namespace Rhino.Geometry.Intersect
 
             var points = new List<IntersectionEvent>();
             var overlaps = new List<IntersectionEvent>();
+            var boxesB = new List<BoundingBox>(segsB.Count);
+            foreach (CurveSegment b in segsB) boxesB.Add(Curve.BoxOf(new List<CurveSegment> { b }));
             foreach (CurveSegment a in segsA)
             {
                 BoundingBox boxA = Curve.BoxOf(new List<CurveSegment> { a });
-                foreach (CurveSegment b in segsB)
+                for (int k = 0; k < segsB.Count; k++)
                 {
-                    if (!BoxesNear(boxA, Curve.BoxOf(new List<CurveSegment> { b }), overlapTol)) continue;
+                    CurveSegment b = segsB[k];
+                    if (!BoxesNear(boxA, boxesB[k], overlapTol)) continue;
                     foreach (SegmentHit hit in SegmentIntersector.Intersect(a, b, tol))
                     {
                         var e = new IntersectionEvent

@@ -15,9 +15,6 @@ namespace Rhino.Geometry
             _curve = curve;
         }
 
-        /// <summary>True when the proxy runs against the direction of the curve it stands for.</summary>
-        public bool ProxyCurveIsReversed => _reversed;
-
         public override Interval Domain
         {
             get

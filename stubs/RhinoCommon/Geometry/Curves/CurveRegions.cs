@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Clipper2Lib;
+using Rhino.Geometry.Intersect;
 
 namespace Rhino.Geometry
 {
@@ -109,7 +110,7 @@ namespace Rhino.Geometry
                     continue;
                 }
                 Vector3d n = s.Normal;
-                if (Math.Abs(Math.Abs(n.Z) - 1.0) <= 1e-12 && Vector3d.CrossProduct(n, Vector3d.ZAxis).Length * s.Radius <= tol)
+                if (Vector3d.CrossProduct(n, Vector3d.ZAxis).Length * s.Radius <= tol)
                 {
                     zMin = Math.Min(zMin, s.Center.Z);
                     zMax = Math.Max(zMax, s.Center.Z);
@@ -493,7 +494,59 @@ namespace Rhino.Geometry
             if (clipPaths.Count > 0) clipper.AddClip(clipPaths);
             var result = new PathsD();
             clipper.Execute(type, FillRule.NonZero, result);
+
+            if (all.Count == 2)
+            {
+                // Two crossing curves: the exact answer is kept when it agrees with the polygon one.
+                Curve[] exact = BooleanCrossing(all[0], all[1], type, plane, tol);
+                if (exact != null && exact.Length == result.Count)
+                {
+                    double area = exact.Sum(c => VectorArea(NonDegenerate(c.GetSegments())) * plane.ZAxis);
+                    double slack = 2.0 * tol * (all[0].GetLength() + all[1].GetLength()) + 1e-9;
+                    if (Math.Abs(area - Clipper.Area(result)) <= slack) return exact;
+                }
+            }
             return ToRings(result, false).Select(r => (Curve)RingCurve(r, plane, z)).ToArray();
+        }
+
+        /// <summary>
+        /// Boolean of two closed curves that cross: both are split where they meet and the pieces on the
+        /// wanted side of the other curve are joined. Null when the curves overlap or a piece can't be placed.
+        /// </summary>
+        private static Curve[] BooleanCrossing(Curve first, Curve second, ClipType type, Plane plane, double tol)
+        {
+            Curve a = first.DuplicateCurve(), b = second.DuplicateCurve();
+            foreach (Curve c in new[] { a, b })
+            {
+                CurveOrientation orientation = c.ClosedCurveOrientation(plane);
+                if (orientation == CurveOrientation.Undefined) return null;
+                if (orientation == CurveOrientation.Clockwise) c.Reverse();
+            }
+            var events = Intersection.CurveCurve(a, b, tol, tol);
+            if (events == null || events.Count < 2 || events.Any(e => e.IsOverlap)) return null;
+            Curve[] piecesA = a.Split(events.Select(e => e.ParameterA));
+            Curve[] piecesB = b.Split(events.Select(e => e.ParameterB));
+            if (piecesA == null || piecesB == null) return null;
+
+            var keep = new List<Curve>();
+            foreach (Curve piece in piecesA)
+            {
+                if (piece.GetLength() <= tol) continue;
+                PointContainment side = b.Contains(piece.PointAtNormalizedLength(0.5), plane, tol);
+                if (side != PointContainment.Inside && side != PointContainment.Outside) return null;
+                if ((side == PointContainment.Inside) == (type == ClipType.Intersection)) keep.Add(piece);
+            }
+            foreach (Curve piece in piecesB)
+            {
+                if (piece.GetLength() <= tol) continue;
+                PointContainment side = a.Contains(piece.PointAtNormalizedLength(0.5), plane, tol);
+                if (side != PointContainment.Inside && side != PointContainment.Outside) return null;
+                if ((side == PointContainment.Inside) == (type == ClipType.Union)) continue;
+                if (type == ClipType.Difference) piece.Reverse();
+                keep.Add(piece);
+            }
+            Curve[] joined = JoinCurves(keep, tol);
+            return joined.Length > 0 && joined.All(c => c.IsClosed) ? joined : null;
         }
 
         private static bool AnyCrossing(List<List<CurveSegment>> flats, double tol)

@@ -50,7 +50,8 @@ namespace Rhino.Geometry
         public static CurveSegment Arc(Point3d center, Vector3d x, Vector3d y, double radius, double a0, double a1, double t0, double t1)
         {
             Point3d from = center + radius * (Math.Cos(a0) * x + Math.Sin(a0) * y);
-            Point3d to = center + radius * (Math.Cos(a1) * x + Math.Sin(a1) * y);
+            // A full circle ends exactly where it starts.
+            Point3d to = Math.Abs(a1 - a0 - 2.0 * Math.PI) <= 1e-12 ? from : center + radius * (Math.Cos(a1) * x + Math.Sin(a1) * y);
             return new CurveSegment(true, from, to, center, x, y, radius, a0, a1, t0, t1);
         }
 
@@ -149,13 +150,6 @@ namespace Rhino.Geometry
             if (a <= A1) return (a - A0) / (A1 - A0);
             // Outside the arc's angles: the nearer end point wins.
             return p.DistanceToSquared(From) <= p.DistanceToSquared(To) ? 0.0 : 1.0;
-        }
-
-        /// <summary>The fraction where the piece is at length 'length' from its start.</summary>
-        public double FractionAtLength(double length)
-        {
-            double total = Length;
-            return total <= 0.0 ? 0.0 : length / total;
         }
 
         public void AddToBox(ref Point3d min, ref Point3d max)

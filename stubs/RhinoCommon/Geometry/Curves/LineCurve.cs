@@ -26,16 +26,6 @@ namespace Rhino.Geometry
             _domain = domain;
         }
 
-        public Line Line
-        {
-            get => new Line(_from, _to);
-            set
-            {
-                _from = value.From;
-                _to = value.To;
-            }
-        }
-
         public override Interval Domain
         {
             get => _domain;

@@ -22,18 +22,6 @@ namespace Rhino.Geometry
             _parameters = new List<double>(parameters);
         }
 
-        public int PointCount => _points.Count;
-
-        public Point3d Point(int index)
-        {
-            return _points[index];
-        }
-
-        public Polyline ToPolyline()
-        {
-            return new Polyline(_points);
-        }
-
         public override Interval Domain
         {
             get => _parameters.Count == 0 ? Interval.Unset : new Interval(_parameters[0], _parameters[_parameters.Count - 1]);
@@ -106,9 +94,5 @@ namespace Rhino.Geometry
             _points[atStart ? 0 : _points.Count - 1] = p;
             return true;
         }
-
-        internal List<Point3d> Points => _points;
-
-        internal List<double> Parameters => _parameters;
     }
 }
