@@ -58,9 +58,8 @@ namespace lornenor.AllConfig
         public PathConfig() { }
 
         /// <summary>
-        /// Clone returns a config with the current static defaults and does not copy this
-        /// instance's values.
+        /// Clone copies this instance's values.
         /// </summary>
-        public object Clone() => new PathConfig();
+        public object Clone() => MemberwiseClone();
     }
 }

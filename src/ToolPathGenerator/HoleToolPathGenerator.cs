@@ -258,12 +258,11 @@ namespace lornenor.ToolPathGenerator
 
         private void GeneratePeckingCurves(Point3d startPointCenter, ToolDefinition drillTool)
         {
-            // The step-down value is passed into the axis computation, so the returned depth may
-            // include it.
+            // The drill's margin height is added to the hole depth.
             if (!HoleUtility.ComputeHoleAxis(
                 holeFeature.HoleStartCurve,
                 holeFeature.HoleEndCurve,
-                0, drillTool.Defaults.StepDown,
+                0, drillTool.Defaults.MarginHeight,
                 out Vector3d common, out double depth))
             {
                 return;
