@@ -81,9 +81,9 @@ namespace lornenor.FabToolPathGenerator
                 return ops;
             }
 
-            // The machining direction is the reverse of the computed hole axis. This cb is not
-            // used; CreateDrillOp recomputes it.
-            Vector3d normal = -faceNormal;
+            // The machining direction is the computed hole axis, from the start curve to the end
+            // curve. This cb is not used; CreateDrillOp recomputes it.
+            Vector3d normal = faceNormal;
             var cb = CoordinateTransform.NormalToCB(normal);
 
             // === Path A: Drill operation ===

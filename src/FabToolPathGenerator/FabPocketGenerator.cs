@@ -77,7 +77,7 @@ namespace lornenor.FabToolPathGenerator
 
             // Compute pocket depth
             double pocketDepth = PocketUtility.ComputePocketDepth(bottomFace, feature.PocketEdgeLoopCurve);
-            Vector3d normal = facePlane.Normal;
+            Vector3d normal = -facePlane.Normal;
             // These angles are not used below. Each operation builder recomputes them from the
             // normal.
             var (cAngle, bAngle) = CoordinateTransform.NormalToCB(normal);
@@ -156,7 +156,7 @@ namespace lornenor.FabToolPathGenerator
             double toolDiam = endMillTool.Physical.Diameter;
             double toolRadius = toolDiam / 2.0;
 
-            var (cAngle, bAngle) = CoordinateTransform.NormalToCB(facePlane.Normal);
+            var (cAngle, bAngle) = CoordinateTransform.NormalToCB(-facePlane.Normal);
 
             // Compute step-over: use tool definition or default to 2x tool diameter
             double stepOver = endMillTool.Defaults.StepOver > 0 ?

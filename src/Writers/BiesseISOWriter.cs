@@ -477,8 +477,8 @@ namespace lornenor.Writers
             }
             _lineNum += 10;
 
-            // The first peck goes to one step depth. Each loop backs out by the depth reached, at
-            // the retract feed, then plunges back at the plunge feed. With Depth 20 and step 6.5,
+            // The first peck goes to one step depth. Each loop plunges to the depth reached at the
+            // plunge feed, then backs out by it at the retract feed. With Depth 20 and step 6.5,
             // the pecks are 6.5, 13 and 19.5, and the full 20 follows after the loop.
             double depth = peckStep;
             // If the step is at least the hole depth, the loop never runs and only the full-depth
@@ -489,15 +489,15 @@ namespace lornenor.Writers
                 {
                     // For example, depth 10 at B 30° gives XI 5.774.
                     double xAdv = depth * tanB;
-                    sb.AppendLine($"N{_lineNum} G1 XI={F3(xAdv)} ZI={F3(depth)} F={F3(retract)}");
+                    sb.AppendLine($"N{_lineNum} G1 XI={F3(xAdv)} ZI={F3(depth)} F={F3(feed)}");
                     _lineNum += 10;
-                    sb.AppendLine($"N{_lineNum} G1 XI={F3(-xAdv)} ZI={F3(-depth)} F={F3(feed)}");
+                    sb.AppendLine($"N{_lineNum} G1 XI={F3(-xAdv)} ZI={F3(-depth)} F={F3(retract)}");
                 }
                 else
                 {
-                    sb.AppendLine($"N{_lineNum} G1 G300 ZI={F3(depth)} FZ={F3(retract)}");
+                    sb.AppendLine($"N{_lineNum} G1 G300 ZI={F3(depth)} FZ={F3(feed)}");
                     _lineNum += 10;
-                    sb.AppendLine($"N{_lineNum} G1 G300 ZI={F3(-depth)} FZ={F3(feed)}");
+                    sb.AppendLine($"N{_lineNum} G1 G300 ZI={F3(-depth)} FZ={F3(retract)}");
                 }
                 _lineNum += 10;
                 depth += peckStep;
@@ -506,15 +506,15 @@ namespace lornenor.Writers
             if (isAngled)
             {
                 double xFinal = op.Depth * tanB;
-                sb.AppendLine($"N{_lineNum} G1 XI={F3(xFinal)} ZI={F3(op.Depth)} F={F3(retract)}");
+                sb.AppendLine($"N{_lineNum} G1 XI={F3(xFinal)} ZI={F3(op.Depth)} F={F3(feed)}");
                 _lineNum += 10;
-                sb.AppendLine($"N{_lineNum} G1 XI={F3(-xFinal)} ZI={F3(-op.Depth)} F={F3(feed)}");
+                sb.AppendLine($"N{_lineNum} G1 XI={F3(-xFinal)} ZI={F3(-op.Depth)} F={F3(retract)}");
             }
             else
             {
-                sb.AppendLine($"N{_lineNum} G1 G300 ZI={F3(op.Depth)} FZ={F3(retract)}");
+                sb.AppendLine($"N{_lineNum} G1 G300 ZI={F3(op.Depth)} FZ={F3(feed)}");
                 _lineNum += 10;
-                sb.AppendLine($"N{_lineNum} G1 G300 ZI={F3(-op.Depth)} FZ={F3(feed)}");
+                sb.AppendLine($"N{_lineNum} G1 G300 ZI={F3(-op.Depth)} FZ={F3(retract)}");
             }
             _lineNum += 10;
 

@@ -62,7 +62,7 @@ namespace lornenor.Components.Path
 
             // Default step over
             if (stepOver <= 0)
-                stepOver = tool.Defaults.StepOver > 0 ? tool.Defaults.StepOver : tool.Physical.Diameter * 2;
+                stepOver = tool.Defaults.StepOver > 0 ? tool.Physical.Diameter * tool.Defaults.StepOver : tool.Physical.Diameter * 2;
 
             // Analyze first brep face
             BrepFace face = brep.Faces[0];
