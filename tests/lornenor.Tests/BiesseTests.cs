@@ -68,7 +68,7 @@ namespace lornenor.Tests
         }
 
         [Fact]
-        public void PartGivesSawCutsAndPocketSpiralAndACompleteProgram()
+        public void PartGivesSawCutsHoleDrillAndPocketSpiralAndACompleteProgram()
         {
             var features = PartFeatures(out Brep block);
             MaterialDef material = MaterialBoxAnalyzer.Analyze(block.GetBoundingBox(true).ToBrep(), 5);
@@ -77,23 +77,24 @@ namespace lornenor.Tests
             var messages = new List<string>();
             var ops = FabOperationSorter.Sort(Generate(features, Library, material.Thickness, messages));
 
-            // The 10 mm hole fits neither DRILL_8 nor a route of ENDMILL_10; boss and step have no job yet.
-            Assert.Equal(new[]
-            {
-                "Boss feature fab generation is not yet implemented.",
-                "Failed to offset hole curve for endmill routing.",
-                "Step feature fab generation is not yet implemented."
-            }, messages.OrderBy(m => m, StringComparer.Ordinal));
+            // Boss and step have no job yet.
+            Assert.Equal(new[] { "Boss feature fab generation is not yet implemented.", "Step feature fab generation is not yet implemented." },
+                messages.OrderBy(m => m, StringComparer.Ordinal));
 
-            // Saw cuts along the horizontal edges of the bottom and side faces first, the pocket last.
-            Assert.Equal(11, ops.Count);
+            // Saw cuts along the horizontal edges of the bottom and side faces first, then the drill, the pocket last.
+            Assert.Equal(12, ops.Count);
             Assert.All(ops.Take(10), op => Assert.Equal(("SAW_300", 90.0), (op.Tool.ToolId, ((SawOp)op).BAngle)));
             var bottomFront = ops.OfType<SawOp>().Single(s => s.OperationId == "contour_saw_2_0");
             Assert.Equal((new Point3d(0, 0, 0), new Point3d(100, 0, 0)), (bottomFront.CutLine.From, bottomFront.CutLine.To));
             Assert.Equal((180.0, -150.0, 0.0, -209.0, 400.0, 14.5),
                 (bottomFront.CAngle, bottomFront.QX, bottomFront.QY, bottomFront.QZ, bottomFront.DDX, bottomFront.DepthPerPass));
 
-            var pocket = Assert.IsType<SurfaceOp>(ops[10]);
+            // The 8 mm through hole takes DRILL_8, straight down from the top face: B 0, not the head turned up.
+            var hole = Assert.IsType<DrillOp>(ops[10]);
+            Assert.Equal(("DRILL_8", new Point3d(85, 45, 40)), (hole.Tool.ToolId, hole.Position));
+            Assert.Equal((0.0, 0.0, 40.0, -28.08, 6.5), (hole.CAngle, hole.BAngle, hole.Depth, Math.Round(hole.StartZ, 9), hole.PeckCycle.StepDown));
+
+            var pocket = Assert.IsType<SurfaceOp>(ops[11]);
             Assert.Equal("ENDMILL_10", pocket.Tool.ToolId);
             Assert.Equal((0.0, 0.0, 5.0), (pocket.CAngle, pocket.BAngle, pocket.StepOver));
             Assert.Equal(new Point3d(32.5, 37.5, 25), pocket.StartPosition);
@@ -109,7 +110,7 @@ namespace lornenor.Tests
             AssertPointers(iso);
             Assert.Contains("N10  G71 HC=1 LY=60.000 PLPZ=50.000 PCSG=0.000 PDM=0 PUOS=5 NFIL=2", iso);
             Assert.Contains("LZ=50.000 LX=100.000", iso);
-            Assert.Contains("[UTENSILI05]" + Environment.NewLine + "SAW_300\nENDMILL_10", iso);
+            Assert.Contains("[UTENSILI05]" + Environment.NewLine + "SAW_300\nDRILL_8\nENDMILL_10", iso);
             Assert.Contains("[ATTREZZAGGIO01]" + Environment.NewLine + "TP1=SAW_300", iso);
             Assert.Contains("[ATTREZZAGGIO05]" + Environment.NewLine + "%", iso);
 
@@ -119,6 +120,14 @@ namespace lornenor.Tests
             Assert.Equal(10, Regex.Matches(iso, "L=GPRELAMA5AX").Count);
             Assert.Contains("QX=-150.000 QY=0.0 QZ=-209.0 QAX=-150.000 QAY=0.0 DDX=400.0", iso);
             Assert.Contains("G1 XI=400.0*PAA F=8.0", iso);
+            Assert.Single(Regex.Matches(iso, "PAN=1 ST1=\"DRILL_8\" ST2=\"NULL\" ST4=\"NULL\" L=PCUA").Cast<Match>());
+            Assert.Contains("ANC=0.00000 PAN=1 UT=0 ST1=\"\" L=GPREPTP", iso);
+            Assert.Contains("X=85.000 Y=45.000 G1 G300 G280 B=0.00000", iso);
+            string bore = Regex.Match(iso, "X=85.000 Y=45.000 Z=-28.080 G1 G300 ;.*?SPEGNIMENTO", RegexOptions.Singleline).Value;
+            Assert.Equal(new[] { "28.080", "6.500", "13.000", "19.500", "26.000", "32.500", "39.000", "40.000" },
+                Regex.Matches(bore, @"ZI=([\d.]+) FZ=3\.000").Cast<Match>().Select(m => m.Groups[1].Value));
+            Assert.Equal(7, Regex.Matches(bore, @"ZI=-[\d.]+ FZ=10\.000").Count);
+            Assert.EndsWith("G1 G300 M5 ZI=-28.080" + Environment.NewLine + " ; SPEGNIMENTO", bore);
             Assert.Contains("G1 G300 G280 X=32.500 Y=37.500 B=0.00000", iso);
             Assert.Contains("G1 G300 X=32.500 Y=LPY-22.500 Z=14.000", iso);
             Assert.Contains("G1 XI=2.500 YI=0.003 F=4.800", iso);
@@ -127,21 +136,13 @@ namespace lornenor.Tests
         }
 
         [Fact]
-        public void PartHoleTakesAFittingDrillAndContoursARouteWithoutASaw()
+        public void PartContoursARouteWithoutASawAndHolesAndPocketsNeedAFittingTool()
         {
             var features = PartFeatures(out _);
-            var drill10 = (ToolDefinition)Library[0].Clone();
-            drill10.Physical.Diameter = 10;
-            var tools = new List<ToolDefinition> { drill10, Library[1] };
             var messages = new List<string>();
 
-            var hole = Assert.IsType<DrillOp>(Assert.Single(Generate(features.OfType<HoleFeature>(), tools, 50, messages)));
-            Assert.Equal(new Point3d(85, 45, 40), hole.Position);
-            // Drilled straight down from the top face: B 0, not the head turned up.
-            Assert.Equal((0.0, 0.0, 40.0, -28.08, 6.5), (hole.CAngle, hole.BAngle, hole.Depth, Math.Round(hole.StartZ, 9), hole.PeckCycle.StepDown));
-
             var bottom = features.OfType<FaceContourFeature>().Single(c => c.BaseFaceIndex == 2);
-            var route = Assert.IsType<RouteOp>(Assert.Single(Generate(new[] { bottom }, tools, 50, messages)));
+            var route = Assert.IsType<RouteOp>(Assert.Single(Generate(new[] { bottom }, new List<ToolDefinition> { Library[0], Library[1] }, 50, messages)));
             Assert.Equal(ToolCompensation.Left, route.ToolCompensation);
             Assert.Equal(new[] { 45.0, 40, 35, 30, 25, 20, 15, 10, 5, -2 }, route.DepthPasses);
             Assert.Equal(new[] { (-100.0, 0.0), (0.0, 60.0), (100.0, 0.0), (0.0, -60.0) },
@@ -149,10 +150,11 @@ namespace lornenor.Tests
             Assert.Equal(-(25 + 3.23), route.StartZ, 9);
             Assert.Empty(messages);
 
-            // Saw-only tools leave holes and pockets with a message and no operation.
+            // An endmill wider than the 8 mm hole can't route it; saw-only tools leave holes and pockets with a message and no operation.
+            Assert.Empty(Generate(features.OfType<HoleFeature>(), new List<ToolDefinition> { Library[1] }, 50, messages));
             Assert.Empty(Generate(features.Where(f => f is HoleFeature || f is PocketFeature), new List<ToolDefinition> { Library[2] }, 50, messages));
-            Assert.Equal(new[] { "No drill or endmill tools available for hole.", "No drill or endmill tools available for pocket." },
-                messages.OrderBy(m => m));
+            Assert.Equal(new[] { "Failed to offset hole curve for endmill routing.", "No drill or endmill tools available for hole.",
+                "No drill or endmill tools available for pocket." }, messages.OrderBy(m => m, StringComparer.Ordinal));
         }
 
         [Fact]

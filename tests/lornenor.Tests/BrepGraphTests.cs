@@ -21,8 +21,8 @@ namespace lornenor.Tests
             FaceNode top = graph.NodesByIndex[7], hole = graph.NodesByIndex[8], pocketFloor = graph.NodesByIndex[13];
             Assert.True(top.IsPlanar);
             Assert.False(hole.IsPlanar);
-            Assert.Equal(100 * 45 - 25 * 25 - System.Math.PI * (25 + 64), top.Area, 3);
-            Assert.Equal(2 * System.Math.PI * 5 * 40, hole.Area, 3);
+            Assert.Equal(100 * 45 - 25 * 25 - System.Math.PI * (16 + 64), top.Area, 3);
+            Assert.Equal(2 * System.Math.PI * 4 * 40, hole.Area, 3);
             Assert.True(top.Normal.IsParallelTo(Vector3d.ZAxis) == 1);
             Assert.True(graph.NodesByIndex[2].Normal.IsParallelTo(-Vector3d.ZAxis) == 1);
             Assert.Equal(4, top.OuterLoopEdgeIndices.Count);

@@ -40,8 +40,8 @@ namespace lornenor.Tests
             Assert.Equal(HoleType.straight, hole.HoleType);
             Assert.Equal(HoleShape.Circular, hole.HoleShape);
             Circle start = CircleOf(hole.HoleStartCurve), end = CircleOf(hole.HoleEndCurve);
-            Assert.Equal(5, start.Radius, 6);
-            Assert.Equal(5, end.Radius, 6);
+            Assert.Equal(4, start.Radius, 6);
+            Assert.Equal(4, end.Radius, 6);
             Assert.True(start.Center.DistanceTo(new Point3d(85, 45, 40)) < 1e-6);
             Assert.True(end.Center.DistanceTo(new Point3d(85, 45, 0)) < 1e-6);
             Assert.Equal(new[] { 2, 7 }, hole.ParentFaceIndices.OrderBy(i => i));
@@ -53,7 +53,7 @@ namespace lornenor.Tests
             Assert.Equal(new[] { 13 }, pocket.BaseFacesIndices);
             Assert.Equal(new[] { 9, 10, 11, 12 }, pocket.OtherFacesIndices.OrderBy(i => i));
             Assert.Equal(7, pocket.ParentFaceIndex);
-            Assert.Equal(100 * 45 - 25 * 25 - System.Math.PI * (25 + 64), pocket.ParentFace.GetArea(), 3);
+            Assert.Equal(100 * 45 - 25 * 25 - System.Math.PI * (16 + 64), pocket.ParentFace.GetArea(), 3);
             Assert.True(pocket.PocketEdgeLoopCurve.IsClosed);
             Assert.Equal(100, pocket.PocketEdgeLoopCurve.GetLength(), 6);
 

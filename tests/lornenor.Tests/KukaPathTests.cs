@@ -72,17 +72,8 @@ namespace lornenor.Tests
             Plane home = Home(7);
             Assert.Equal(150.0, home.OriginZ, 9);
 
-            // The shipped library has no 10 mm drill, and ENDMILL_10 can't be offset inside a 10 mm
-            // hole: no path and no message.
-            var none = new HoleToolPathGenerator((HoleFeature)hole.Clone(), Library, new List<int>(), home) { allConfigs = PathSettings() };
-            none.GenerateToolPath();
-            Assert.Equal("ENDMILL_10", none.toolIDUsed);
-            Assert.Empty(none.planeList);
-            Assert.Empty(none.errorMessages);
-
-            var drill10 = (ToolDefinition)Library[0].Clone();
-            drill10.Physical.Diameter = 10;
-            var gen = new HoleToolPathGenerator(hole, new List<ToolDefinition> { drill10, Library[1] }, new List<int>(), home) { allConfigs = PathSettings() };
+            // The shipped DRILL_8 fits the 8 mm hole and is preferred to the end mill.
+            var gen = new HoleToolPathGenerator(hole, Library, new List<int>(), home) { allConfigs = PathSettings() };
             gen.GenerateToolPath();
             Assert.Empty(gen.errorMessages);
             Assert.Equal("DRILL_8", gen.toolIDUsed);
@@ -103,8 +94,9 @@ namespace lornenor.Tests
             AssertApproachAndRetract(gen.toolPathPlaneModels, home, new Point3d(85, 45, 40), new Point3d(85, 45, -2));
 
             // A drill too short for the 42 mm is refused with its message.
-            drill10.Physical.TotalLength = 41;
-            var tooShort = new HoleToolPathGenerator((HoleFeature)hole.Clone(), new List<ToolDefinition> { drill10 }, new List<int>(), home);
+            var shortDrill = (ToolDefinition)Library.Single(t => t.ToolId == "DRILL_8").Clone();
+            shortDrill.Physical.TotalLength = 41;
+            var tooShort = new HoleToolPathGenerator((HoleFeature)hole.Clone(), new List<ToolDefinition> { shortDrill }, new List<int>(), home);
             tooShort.GenerateToolPath();
             Assert.Equal(new[] { "穴の深さ 42 はドリルの深さ 41 より大きい場合があります。" }, tooShort.errorMessages);
             Assert.Empty(tooShort.planeList);
