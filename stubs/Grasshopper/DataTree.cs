@@ -19,10 +19,6 @@ namespace Grasshopper
 
         public IList<GH_Path> Paths => structure.Paths;
 
-        public int BranchCount => structure.PathCount;
-
-        public int DataCount => structure.DataCount;
-
         /// <summary>Adds an item to the end of the branch at the path, creating the branch if needed.</summary>
         public void Add(T data, GH_Path path)
         {
@@ -43,12 +39,6 @@ namespace Grasshopper
         IList IGH_DataTree.Branch(GH_Path path)
         {
             return Branch(path);
-        }
-
-        /// <summary>All items, branch by branch in path order, nulls included.</summary>
-        public List<T> AllData()
-        {
-            return new List<T>(structure.AllData(false));
         }
     }
 }

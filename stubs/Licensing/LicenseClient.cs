@@ -5,14 +5,10 @@ namespace Licensing
     /// <summary>The licence server's answer to one request: always a refusal, with its reason.</summary>
     public sealed class LicenseResult
     {
-        internal LicenseResult(string productId, string reason)
+        internal LicenseResult(string reason)
         {
-            ProductId = productId;
             Reason = reason;
         }
-
-        /// <summary>The product the licence was asked for.</summary>
-        public string ProductId { get; }
 
         /// <summary>Whether a licence was granted: never.</summary>
         public bool IsValid => false;
@@ -27,7 +23,7 @@ namespace Licensing
         /// <summary>Requests a licence for the product. The server refuses every request.</summary>
         public static LicenseResult Request(string productId)
         {
-            return new LicenseResult(productId,
+            return new LicenseResult(
                 $"The license server refused the request for '{productId}': no license is available.");
         }
     }

@@ -11,8 +11,8 @@ namespace Grasshopper.Kernel
         /// <summary>
         /// Converts a parameter's item to T: a T is taken as is; a goo T is created and takes the
         /// item through CastFrom (a non-goo item asked for as IGH_Goo is wrapped in a
-        /// GH_ObjectWrapper); goo is asked for a T through CastTo, then its value is used; text,
-        /// numbers, integers and booleans convert into each other.
+        /// GH_ObjectWrapper); goo is asked for a T through CastTo; text, numbers, integers and
+        /// booleans convert into each other.
         /// </summary>
         public static bool TryCast<T>(object value, out T result)
         {
@@ -33,7 +33,7 @@ namespace Grasshopper.Kernel
                 if (!type.IsAbstract && !type.IsInterface && type.GetConstructor(Type.EmptyTypes) != null)
                 {
                     var goo = (IGH_Goo)Activator.CreateInstance(type);
-                    if (goo.CastFrom(value) || (value is IGH_Goo source && goo.CastFrom(source.ScriptVariable())))
+                    if (goo.CastFrom(value))
                     {
                         result = (T)goo;
                         return true;
@@ -54,16 +54,6 @@ namespace Grasshopper.Kernel
                 if (wrapped.CastTo(ref target))
                 {
                     result = target;
-                    return true;
-                }
-                value = wrapped.ScriptVariable();
-                if (value == null)
-                {
-                    return false;
-                }
-                if (value is T inner)
-                {
-                    result = inner;
                     return true;
                 }
             }

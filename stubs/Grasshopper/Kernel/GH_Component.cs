@@ -69,7 +69,7 @@ namespace Grasshopper.Kernel
 
             public int AddParameter(IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access)
             {
-                return Register(owner.Params.Input, parameter, name, nickname, description, access);
+                return Register(owner.Params.Input, parameter, name, nickname);
             }
 
             public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access)
@@ -160,11 +160,9 @@ namespace Grasshopper.Kernel
                 this.owner = owner;
             }
 
-            public IGH_Param this[int index] => owner.Params.Output[index];
-
             public int AddParameter(IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access)
             {
-                return Register(owner.Params.Output, parameter, name, nickname, description, access);
+                return Register(owner.Params.Output, parameter, name, nickname);
             }
 
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access)
@@ -208,12 +206,10 @@ namespace Grasshopper.Kernel
             }
         }
 
-        private static int Register(List<IGH_Param> list, IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access)
+        private static int Register(List<IGH_Param> list, IGH_Param parameter, string name, string nickname)
         {
             parameter.Name = name;
             parameter.NickName = nickname;
-            parameter.Description = description;
-            parameter.Access = access;
             list.Add(parameter);
             return list.Count - 1;
         }

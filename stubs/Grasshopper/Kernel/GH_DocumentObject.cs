@@ -6,38 +6,30 @@ using System.Drawing;
 
 namespace Grasshopper.Kernel
 {
-    /// <summary>The names and toolbar placement of a document object.</summary>
+    /// <summary>The names of a document object.</summary>
     public interface IGH_InstanceDescription
     {
         string Name { get; set; }
         string NickName { get; set; }
-        string Description { get; set; }
-        string Category { get; set; }
-        string SubCategory { get; set; }
     }
 
     /// <summary>Base of every object that can live in a Grasshopper document.</summary>
     public abstract class GH_DocumentObject : IGH_InstanceDescription
     {
         protected GH_DocumentObject(IGH_InstanceDescription tag)
-            : this(tag.Name, tag.NickName, tag.Description, tag.Category, tag.SubCategory)
         {
+            Name = tag.Name;
+            NickName = tag.NickName;
         }
 
         protected GH_DocumentObject(string name, string nickname, string description, string category, string subCategory)
         {
             Name = name;
             NickName = nickname;
-            Description = description;
-            Category = category;
-            SubCategory = subCategory;
         }
 
         public string Name { get; set; }
         public string NickName { get; set; }
-        public string Description { get; set; }
-        public string Category { get; set; }
-        public string SubCategory { get; set; }
 
         /// <summary>Identifies the object's type; saved files refer to it.</summary>
         public abstract Guid ComponentGuid { get; }

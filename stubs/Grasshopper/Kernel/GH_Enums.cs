@@ -13,8 +13,6 @@ namespace Grasshopper.Kernel
     /// <summary>Severity of a message a component reports during a solve.</summary>
     public enum GH_RuntimeMessageLevel
     {
-        Blank = 0,
-        Remark = 1,
         Warning = 2,
         Error = 3,
     }

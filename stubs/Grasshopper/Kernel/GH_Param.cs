@@ -12,8 +12,6 @@ namespace Grasshopper.Kernel
         /// <summary>Whether a component may solve without data on this input.</summary>
         bool Optional { get; set; }
 
-        GH_ParamAccess Access { get; set; }
-
         /// <summary>The data put on this parameter (inputs) or set by the last solve (outputs).</summary>
         IGH_Structure VolatileData { get; }
 
@@ -41,18 +39,14 @@ namespace Grasshopper.Kernel
         protected GH_Param(IGH_InstanceDescription tag, GH_ParamAccess access)
             : base(tag)
         {
-            Access = access;
         }
 
         protected GH_Param(string name, string nickname, string description, string category, string subcategory, GH_ParamAccess access)
             : base(name, nickname, description, category, subcategory)
         {
-            Access = access;
         }
 
         public bool Optional { get; set; }
-
-        public GH_ParamAccess Access { get; set; }
 
         public IGH_Structure VolatileData => volatileData;
 

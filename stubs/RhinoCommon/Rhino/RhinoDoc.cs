@@ -12,14 +12,6 @@ namespace Rhino
         /// <summary>The document the host works in: a millimetre model with tolerance 0.001.</summary>
         public static RhinoDoc ActiveDoc => s_active;
 
-        public double ModelAbsoluteTolerance { get; set; } = 0.001;
-
-        public double ModelAngleToleranceRadians { get; set; } = RhinoMath.DefaultAngleTolerance;
-
-        public double ModelAngleToleranceDegrees
-        {
-            get => RhinoMath.ToDegrees(ModelAngleToleranceRadians);
-            set => ModelAngleToleranceRadians = RhinoMath.ToRadians(value);
-        }
+        public double ModelAbsoluteTolerance { get; } = 0.001;
     }
 }

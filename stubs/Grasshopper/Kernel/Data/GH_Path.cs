@@ -13,11 +13,6 @@ namespace Grasshopper.Kernel.Data
             indices = new[] { index };
         }
 
-        public GH_Path(params int[] args)
-        {
-            indices = (int[])args.Clone();
-        }
-
         /// <summary>Orders paths index by index; a path that is a prefix of another comes first.</summary>
         public int CompareTo(GH_Path other)
         {
@@ -31,21 +26,6 @@ namespace Grasshopper.Kernel.Data
                 }
             }
             return indices.Length.CompareTo(other.indices.Length);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is GH_Path other && CompareTo(other) == 0;
-        }
-
-        public override int GetHashCode()
-        {
-            int hash = 17;
-            foreach (int index in indices)
-            {
-                hash = hash * 31 + index;
-            }
-            return hash;
         }
 
         public override string ToString()

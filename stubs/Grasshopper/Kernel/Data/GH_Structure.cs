@@ -12,8 +12,6 @@ namespace Grasshopper.Kernel.Data
         /// <summary>The branch paths, in ascending order.</summary>
         IList<GH_Path> Paths { get; }
 
-        int PathCount { get; }
-
         /// <summary>The number of items in all branches, nulls included.</summary>
         int DataCount { get; }
 
@@ -44,8 +42,6 @@ namespace Grasshopper.Kernel.Data
         }
 
         public IList<GH_Path> Paths => branches.Keys.ToList();
-
-        public int PathCount => branches.Count;
 
         public int DataCount => branches.Values.Sum(branch => branch.Count);
 

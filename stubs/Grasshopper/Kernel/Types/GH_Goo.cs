@@ -2,25 +2,16 @@
 // in which data travels between components.
 namespace Grasshopper.Kernel.Types
 {
-    /// <summary>A piece of data that Grasshopper can carry, validate and convert.</summary>
+    /// <summary>A piece of data that Grasshopper can carry and convert.</summary>
     public interface IGH_Goo
     {
-        bool IsValid { get; }
-
         string TypeName { get; }
-
-        string TypeDescription { get; }
-
-        IGH_Goo Duplicate();
 
         /// <summary>Takes its value from the source; false when the source can't be converted.</summary>
         bool CastFrom(object source);
 
         /// <summary>Converts its value to Q; false when it can't.</summary>
         bool CastTo<Q>(ref Q target);
-
-        /// <summary>The wrapped value, as a script would see it.</summary>
-        object ScriptVariable();
     }
 
     /// <summary>Base of goo types that wrap one value of type T.</summary>
@@ -75,11 +66,6 @@ namespace Grasshopper.Kernel.Types
                 return true;
             }
             return false;
-        }
-
-        public virtual object ScriptVariable()
-        {
-            return m_value;
         }
     }
 }

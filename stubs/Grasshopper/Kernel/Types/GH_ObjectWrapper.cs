@@ -4,17 +4,8 @@ namespace Grasshopper.Kernel.Types
 {
     public class GH_ObjectWrapper : GH_Goo<object>
     {
-        public GH_ObjectWrapper()
-        {
-        }
-
         public GH_ObjectWrapper(object internal_data)
             : base(internal_data)
-        {
-        }
-
-        public GH_ObjectWrapper(GH_ObjectWrapper other)
-            : base(other)
         {
         }
 
@@ -32,13 +23,6 @@ namespace Grasshopper.Kernel.Types
         public override string ToString()
         {
             return m_value == null ? "<null>" : m_value.ToString();
-        }
-
-        /// <summary>Wraps any value; goo is unwrapped first.</summary>
-        public override bool CastFrom(object source)
-        {
-            m_value = source is IGH_Goo goo ? goo.ScriptVariable() : source;
-            return true;
         }
     }
 }

@@ -5,18 +5,8 @@ namespace Grasshopper.Kernel.Types
 {
     public class GH_Plane : GH_Goo<Plane>
     {
-        public GH_Plane()
-        {
-            m_value = Plane.WorldXY;
-        }
-
         public GH_Plane(Plane internal_data)
             : base(internal_data)
-        {
-        }
-
-        public GH_Plane(GH_Plane other)
-            : base(other)
         {
         }
 
@@ -34,20 +24,6 @@ namespace Grasshopper.Kernel.Types
         public override string ToString()
         {
             return m_value.ToString();
-        }
-
-        public override bool CastFrom(object source)
-        {
-            if (source is IGH_Goo goo)
-            {
-                source = goo.ScriptVariable();
-            }
-            if (source is Plane plane)
-            {
-                m_value = plane;
-                return true;
-            }
-            return false;
         }
     }
 }

@@ -12,11 +12,6 @@ namespace Grasshopper.Kernel.Types
         {
         }
 
-        public GH_String(GH_String other)
-            : base(other)
-        {
-        }
-
         public override bool IsValid => m_value != null;
 
         public override string TypeName => "Text";
@@ -36,27 +31,12 @@ namespace Grasshopper.Kernel.Types
         /// <summary>Accepts text, and numbers and booleans written as text.</summary>
         public override bool CastFrom(object source)
         {
-            if (source is IGH_Goo goo)
-            {
-                source = goo.ScriptVariable();
-            }
             if (GH_Cast.TryConvert(source, typeof(string), out object text))
             {
                 m_value = (string)text;
                 return true;
             }
             return false;
-        }
-
-        /// <summary>Gives the text, or the number or boolean it spells.</summary>
-        public override bool CastTo<Q>(ref Q target)
-        {
-            if (GH_Cast.TryConvert(m_value, typeof(Q), out object result))
-            {
-                target = (Q)result;
-                return true;
-            }
-            return base.CastTo(ref target);
         }
     }
 }

@@ -7,17 +7,15 @@ using Rhino.Geometry.Collections;
 namespace Rhino.Geometry
 {
     /// <summary>
-    /// A boundary representation. Surfaces, faces, loops, trims, edges and vertices are numbered in the order
+    /// A boundary representation. Surfaces, faces and edges are numbered in the order
     /// they are made; an edge between two faces is one edge used by a trim of each.
     /// </summary>
     public partial class Brep : GeometryBase
     {
         internal readonly List<Surface> m_surfaces = new List<Surface>();
         internal readonly List<BrepFace> m_faces = new List<BrepFace>();
-        internal readonly List<BrepLoop> m_loops = new List<BrepLoop>();
         internal readonly List<BrepTrim> m_trims = new List<BrepTrim>();
         internal readonly List<BrepEdge> m_edges = new List<BrepEdge>();
-        internal readonly List<BrepVertex> m_vertices = new List<BrepVertex>();
 
         public Brep()
         {
@@ -27,50 +25,7 @@ namespace Rhino.Geometry
 
         public BrepEdgeList Edges => new BrepEdgeList(m_edges);
 
-        public BrepLoopList Loops => new BrepLoopList(m_loops);
-
-        public BrepTrimList Trims => new BrepTrimList(m_trims);
-
-        public BrepVertexList Vertices => new BrepVertexList(m_vertices);
-
         public BrepSurfaceList Surfaces => new BrepSurfaceList(m_surfaces);
-
-        /// <summary>True when every edge joins exactly two trims, so the faces enclose a volume.</summary>
-        public bool IsSolid => m_faces.Count > 0 && m_edges.All(e => e.m_trims.Count == 2);
-
-        /// <summary>Checks the topology: each face has one outer loop, each loop trims, each trim an edge that lists it.</summary>
-        public bool IsValid
-        {
-            get
-            {
-                if (m_faces.Count == 0)
-                {
-                    return false;
-                }
-                foreach (BrepFace face in m_faces)
-                {
-                    if (face.m_loops.Count(l => l.m_type == BrepLoopType.Outer) != 1)
-                    {
-                        return false;
-                    }
-                    foreach (BrepLoop loop in face.m_loops)
-                    {
-                        if (loop.m_trims.Count == 0)
-                        {
-                            return false;
-                        }
-                        foreach (BrepTrim trim in loop.m_trims)
-                        {
-                            if (trim.m_edge < 0 || trim.m_edge >= m_edges.Count || !m_edges[trim.m_edge].m_trims.Contains(trim))
-                            {
-                                return false;
-                            }
-                        }
-                    }
-                }
-                return m_edges.All(e => e.m_trims.Count > 0);
-            }
-        }
 
         public Brep DuplicateBrep()
         {
@@ -140,10 +95,6 @@ namespace Rhino.Geometry
                 BrepEdge edge = m_edges[i];
                 m_edges[i] = new BrepEdge(this, i, edge.m_seg.Transformed(xform), edge.m_trims);
             }
-            foreach (BrepVertex vertex in m_vertices)
-            {
-                vertex.m_location = xform * vertex.m_location;
-            }
             return true;
         }
 
@@ -178,12 +129,6 @@ namespace Rhino.Geometry
                 }
             }
             return area;
-        }
-
-        public Point3d ClosestPoint(Point3d testPoint)
-        {
-            ClosestPoint(testPoint, out Point3d closest, out _, out _, out _, 0.0, out _);
-            return closest;
         }
 
         /// <summary>

@@ -22,8 +22,7 @@ namespace Rhino.Geometry
 
         internal BrepLoop AddLoop(BrepFace face, BrepLoopType type)
         {
-            var loop = new BrepLoop(this, m_loops.Count, face, type);
-            m_loops.Add(loop);
+            var loop = new BrepLoop(this, face, type);
             face.m_loops.Add(loop);
             return loop;
         }
@@ -36,27 +35,11 @@ namespace Rhino.Geometry
 
         internal BrepTrim AddTrim(BrepLoop loop, int edge, bool reversed, Seg2 uv)
         {
-            var trim = new BrepTrim(this, m_trims.Count, loop, edge, reversed, uv);
+            var trim = new BrepTrim(this, loop, edge, reversed, uv);
             m_trims.Add(trim);
             loop.m_trims.Add(trim);
             m_edges[edge].m_trims.Add(trim);
             return trim;
-        }
-
-        /// <summary>Vertices at the edge ends, merged within the tolerance, in edge order.</summary>
-        internal void RebuildVertices(double tolerance)
-        {
-            m_vertices.Clear();
-            foreach (BrepEdge edge in m_edges)
-            {
-                foreach (Point3d p in new[] { edge.m_seg.P0, edge.m_seg.P1 })
-                {
-                    if (!m_vertices.Any(v => v.m_location.DistanceTo(p) <= tolerance))
-                    {
-                        m_vertices.Add(new BrepVertex(this, m_vertices.Count, p));
-                    }
-                }
-            }
         }
 
         /// <summary>
@@ -81,7 +64,6 @@ namespace Rhino.Geometry
             brep.AddTrim(loop, ee, false, east);
             brep.AddTrim(loop, en, true, north);
             brep.AddTrim(loop, ew, true, west);
-            brep.RebuildVertices(1e-9);
             return brep;
         }
 
@@ -90,7 +72,6 @@ namespace Rhino.Geometry
         {
             var brep = new Brep();
             brep.AppendFaces(this, faceIndices.ToList());
-            brep.RebuildVertices(1e-6);
             return brep;
         }
 
@@ -207,7 +188,7 @@ namespace Rhino.Geometry
                     continue;
                 }
                 var inner = Enumerable.Range(0, n).Where(j => parent[j] == i && depth[j] == depth[i] + 1).Select(j => loops[j]);
-                result.Add(PlanarFace(loops[i], planes[i], inner, tolerance));
+                result.Add(PlanarFace(loops[i], planes[i], inner));
             }
             return result.Count > 0 ? result.ToArray() : null;
         }
@@ -293,7 +274,7 @@ namespace Rhino.Geometry
             return Math.Abs(angle) > Math.PI;
         }
 
-        private static Brep PlanarFace(List<Seg3> outer, Plane plane, IEnumerable<List<Seg3>> inners, double tolerance)
+        private static Brep PlanarFace(List<Seg3> outer, Plane plane, IEnumerable<List<Seg3>> inners)
         {
             var probe = new PlaneSurface(plane, new Interval(0, 1), new Interval(0, 1));
             List<Seg2> outerUv = outer.Select(probe.PullbackSegment).ToList();
@@ -319,7 +300,6 @@ namespace Rhino.Geometry
                 }
                 AddPlanarLoop(brep, face, BrepLoopType.Inner, segs, uv);
             }
-            brep.RebuildVertices(tolerance);
             return brep;
         }
 
@@ -358,7 +338,6 @@ namespace Rhino.Geometry
             }
             all.MergeEdges(tolerance);
             List<List<int>> components = all.OrientFaces();
-            all.RebuildVertices(tolerance);
             if (components.Count == 1)
             {
                 return new[] { all };

@@ -49,10 +49,6 @@ namespace Rhino.Geometry.Collections
             m_items = items;
         }
 
-        public int Count => m_items.Count;
-
-        public BrepLoop this[int index] => m_items[index];
-
         public IEnumerator<BrepLoop> GetEnumerator() => m_items.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -76,25 +72,7 @@ namespace Rhino.Geometry.Collections
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class BrepVertexList : IEnumerable<BrepVertex>
-    {
-        private readonly IList<BrepVertex> m_items;
-
-        internal BrepVertexList(IList<BrepVertex> items)
-        {
-            m_items = items;
-        }
-
-        public int Count => m_items.Count;
-
-        public BrepVertex this[int index] => m_items[index];
-
-        public IEnumerator<BrepVertex> GetEnumerator() => m_items.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-
-    public class BrepSurfaceList : IEnumerable<Surface>
+    public class BrepSurfaceList
     {
         private readonly IList<Surface> m_items;
 
@@ -103,12 +81,6 @@ namespace Rhino.Geometry.Collections
             m_items = items;
         }
 
-        public int Count => m_items.Count;
-
         public Surface this[int index] => m_items[index];
-
-        public IEnumerator<Surface> GetEnumerator() => m_items.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

@@ -30,8 +30,6 @@ namespace Rhino.Geometry
             m_trims = trims;
         }
 
-        public Brep Brep => m_brep;
-
         public int EdgeIndex => m_index;
 
         /// <summary>A copy of the edge's 3D curve.</summary>

@@ -32,9 +32,6 @@ namespace Rhino.Geometry
 
         public int SurfaceIndex => m_surfaceIndex;
 
-        /// <summary>True when the face normal is opposite to the surface's natural normal.</summary>
-        public bool OrientationIsReversed => m_reversed;
-
         public BrepLoopList Loops => new BrepLoopList(m_loops);
 
         public BrepLoop OuterLoop
@@ -132,11 +129,6 @@ namespace Rhino.Geometry
         public override bool TryGetCylinder(out Cylinder cylinder)
         {
             return Srf.TryGetCylinder(out cylinder);
-        }
-
-        public override bool TryGetCone(out Cone cone)
-        {
-            return Srf.TryGetCone(out cone);
         }
 
         public override Brep ToBrep()

@@ -6,12 +6,8 @@ namespace Rhino.Geometry
 {
     public enum BrepLoopType
     {
-        Unknown = 0,
         Outer = 1,
-        Inner = 2,
-        Slit = 3,
-        CurveOnSurface = 4,
-        PointOnSurface = 5
+        Inner = 2
     }
 
     /// <summary>
@@ -21,24 +17,16 @@ namespace Rhino.Geometry
     public class BrepLoop
     {
         internal readonly Brep m_brep;
-        internal int m_index;
         internal readonly BrepFace m_face;
         internal readonly BrepLoopType m_type;
         internal readonly List<BrepTrim> m_trims = new List<BrepTrim>();
 
-        internal BrepLoop(Brep brep, int index, BrepFace face, BrepLoopType type)
+        internal BrepLoop(Brep brep, BrepFace face, BrepLoopType type)
         {
             m_brep = brep;
-            m_index = index;
             m_face = face;
             m_type = type;
         }
-
-        public Brep Brep => m_brep;
-
-        public int LoopIndex => m_index;
-
-        public BrepFace Face => m_face;
 
         public BrepLoopType LoopType => m_type;
 

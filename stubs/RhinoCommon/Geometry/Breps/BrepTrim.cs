@@ -7,27 +7,19 @@ namespace Rhino.Geometry
     public class BrepTrim
     {
         internal readonly Brep m_brep;
-        internal int m_index;
         internal readonly BrepLoop m_loop;
         internal int m_edge;
         internal bool m_reversed;
         internal Seg2 m_uv;
 
-        internal BrepTrim(Brep brep, int index, BrepLoop loop, int edge, bool reversed, Seg2 uv)
+        internal BrepTrim(Brep brep, BrepLoop loop, int edge, bool reversed, Seg2 uv)
         {
             m_brep = brep;
-            m_index = index;
             m_loop = loop;
             m_edge = edge;
             m_reversed = reversed;
             m_uv = uv;
         }
-
-        public Brep Brep => m_brep;
-
-        public int TrimIndex => m_index;
-
-        public BrepLoop Loop => m_loop;
 
         public BrepFace Face => m_loop.m_face;
 

@@ -256,27 +256,12 @@ namespace Rhino.Geometry.Intersect
             double phi = Math.Atan2(sa, ca), delta = Math.Acos(Math.Max(-1.0, Math.Min(1.0, c)));
             foreach (double a in new[] { phi - delta, phi + delta })
             {
-                double t = AngleParameter(seg, a);
+                double t = Seg2.AngleOnArc(a, 0.0, seg.Sweep);
                 if (t >= 0.0)
                 {
                     hits.Add(seg.PointAt(t));
                 }
             }
-        }
-
-        /// <summary>The parameter of angle a on an arc segment, or -1 outside its sweep.</summary>
-        private static double AngleParameter(Seg3 seg, double a)
-        {
-            double d = a % (2.0 * Math.PI);
-            if (d < 0.0)
-            {
-                d += 2.0 * Math.PI;
-            }
-            if (d <= seg.Sweep + 1e-12)
-            {
-                return Math.Min(1.0, d / seg.Sweep);
-            }
-            return 2.0 * Math.PI - d <= 1e-12 ? 0.0 : -1.0;
         }
 
         /// <summary>Crossing points of a segment with a cylinder (untrimmed, unbounded), or the segment when it lies on it.</summary>
@@ -344,7 +329,7 @@ namespace Rhino.Geometry.Intersect
                 Vector3d side = Vector3d.CrossProduct(seg.Normal, toAxis);
                 foreach (Vector3d dir in new[] { toAxis * along + side * h, toAxis * along - side * h })
                 {
-                    double t = AngleParameter(seg, Math.Atan2(dir * seg.Y, dir * seg.X));
+                    double t = Seg2.AngleOnArc(Math.Atan2(dir * seg.Y, dir * seg.X), 0.0, seg.Sweep);
                     if (t >= 0.0)
                     {
                         hits.Add(seg.PointAt(t));

@@ -90,17 +90,23 @@ namespace Rhino.Geometry
         /// <summary>The normalised parameter of angle a on this arc, or -1 when a is outside the sweep.</summary>
         public double AngleOnArc(double a)
         {
-            double d = (a - A0) * Math.Sign(Sweep);
+            return AngleOnArc(a, A0, Sweep);
+        }
+
+        /// <summary>The normalised parameter of angle a on the arc from angle a0 over the signed sweep, or -1 outside it.</summary>
+        public static double AngleOnArc(double a, double a0, double sweep)
+        {
+            double d = (a - a0) * Math.Sign(sweep);
             double twoPi = 2.0 * Math.PI;
             d %= twoPi;
             if (d < 0.0)
             {
                 d += twoPi;
             }
-            double sweep = Math.Abs(Sweep);
-            if (d <= sweep + 1e-12)
+            double span = Math.Abs(sweep);
+            if (d <= span + 1e-12)
             {
-                return Math.Min(1.0, d / sweep);
+                return Math.Min(1.0, d / span);
             }
             if (twoPi - d <= 1e-12)
             {

@@ -19,7 +19,6 @@ namespace Rhino.Geometry
     /// <summary>Corner treatment of offsets; the stand-in offsets with sharp corners.</summary>
     public enum CurveOffsetCornerStyle
     {
-        None = 0,
         Sharp = 1
     }
 }

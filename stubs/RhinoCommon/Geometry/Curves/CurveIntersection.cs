@@ -119,8 +119,6 @@ namespace Rhino.Geometry.Intersect
 
         public int Count => Events.Count;
 
-        public IntersectionEvent this[int index] => Events[index];
-
         public IEnumerator<IntersectionEvent> GetEnumerator()
         {
             return Events.GetEnumerator();
@@ -138,8 +136,6 @@ namespace Rhino.Geometry.Intersect
         internal IntersectionEvent()
         {
         }
-
-        public bool IsPoint => !IsOverlap;
 
         public bool IsOverlap { get; internal set; }
 

@@ -20,18 +20,6 @@ namespace Rhino.Geometry
             return index >= 0 && index < _segments.Count ? _segments[index] : null;
         }
 
-        /// <summary>Appends a copy of the curve after the last segment (fails when this polycurve is closed).</summary>
-        public bool Append(Curve curve)
-        {
-            if (curve == null) return false;
-            if (_segments.Count > 0 && (IsClosed || curve.IsClosed)) return false;
-            Curve copy = curve.DuplicateCurve();
-            Interval d = copy.Domain;
-            double start = _t.Count == 0 ? d.T0 : _t[_t.Count - 1];
-            AppendSegment(copy, new Interval(start, start + d.Length));
-            return true;
-        }
-
         /// <summary>Replaces nested polycurves by their segments; true when there were any.</summary>
         public bool RemoveNesting()
         {

@@ -4,12 +4,8 @@ namespace Rhino.Geometry
     public enum ComponentIndexType
     {
         InvalidType = 0,
-        BrepVertex = 1,
         BrepEdge = 2,
         BrepFace = 3,
-        BrepTrim = 4,
-        BrepLoop = 5,
-        PolycurveSegment = 31,
     }
 
     public struct ComponentIndex
@@ -24,15 +20,5 @@ namespace Rhino.Geometry
         public int Index { get; }
 
         public static ComponentIndex Unset => new ComponentIndex(ComponentIndexType.InvalidType, -1);
-
-        public bool IsUnset()
-        {
-            return ComponentIndexType == ComponentIndexType.InvalidType && Index == -1;
-        }
-
-        public override string ToString()
-        {
-            return ComponentIndexType + "[" + Index + "]";
-        }
     }
 }

@@ -1,6 +1,4 @@
 // Stand-in for RhinoCommon (Rhino's SDK): Rhino.Geometry.Cylinder, a circle swept along its normal between Height1 and Height2.
-using System;
-
 namespace Rhino.Geometry
 {
     public struct Cylinder
@@ -23,26 +21,15 @@ namespace Rhino.Geometry
             Height2 = height;
         }
 
-        public Plane BasePlane { get; set; }
-        public double Radius { get; set; }
+        public Plane BasePlane { get; }
+        public double Radius { get; }
         /// <summary>Height of the bottom circle above BasePlane.</summary>
-        public double Height1 { get; set; }
+        public double Height1 { get; }
         /// <summary>Height of the top circle above BasePlane.</summary>
-        public double Height2 { get; set; }
+        public double Height2 { get; }
 
         public static Cylinder Unset => new Cylinder(Circle.Unset);
 
         public Vector3d Axis => BasePlane.ZAxis;
-        public Point3d Center => BasePlane.Origin;
-        public double TotalHeight => Height2 - Height1;
-        public bool IsFinite => Height1 != Height2;
-        public bool IsValid => BasePlane.IsValid && RhinoMath.IsValidDouble(Radius) && Radius > 0.0;
-
-        public Circle CircleAt(double linearParameter)
-        {
-            Plane p = BasePlane;
-            p.Origin = BasePlane.Origin + linearParameter * BasePlane.ZAxis;
-            return new Circle(p, Radius);
-        }
     }
 }

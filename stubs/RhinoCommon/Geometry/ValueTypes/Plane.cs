@@ -76,43 +76,20 @@ namespace Rhino.Geometry
         {
         }
 
-        /// <summary>Plane from the equation ax + by + cz + d = 0.</summary>
-        public Plane(double a, double b, double c, double d)
-        {
-            Vector3d n = new Vector3d(a, b, c);
-            double length = n.Length;
-            Point3d origin = length > 0.0 ? Point3d.Origin - (d / (length * length)) * n : Point3d.Unset;
-            this = new Plane(origin, n);
-        }
-
-        public Point3d Origin { get; set; }
+        public Point3d Origin { get; }
         public Vector3d XAxis { get; set; }
         public Vector3d YAxis { get; set; }
         public Vector3d ZAxis { get; set; }
 
-        public double OriginX
-        {
-            get => Origin.X;
-            set => Origin = new Point3d(value, Origin.Y, Origin.Z);
-        }
+        public double OriginX => Origin.X;
 
-        public double OriginY
-        {
-            get => Origin.Y;
-            set => Origin = new Point3d(Origin.X, value, Origin.Z);
-        }
+        public double OriginY => Origin.Y;
 
-        public double OriginZ
-        {
-            get => Origin.Z;
-            set => Origin = new Point3d(Origin.X, Origin.Y, value);
-        }
+        public double OriginZ => Origin.Z;
 
         public Vector3d Normal => ZAxis;
 
         public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis, Vector3d.ZAxis);
-        public static Plane WorldYZ => new Plane(Point3d.Origin, Vector3d.YAxis, Vector3d.ZAxis, Vector3d.XAxis);
-        public static Plane WorldZX => new Plane(Point3d.Origin, Vector3d.ZAxis, Vector3d.XAxis, Vector3d.YAxis);
         public static Plane Unset => new Plane(Point3d.Unset, Vector3d.Unset, Vector3d.Unset, Vector3d.Unset);
 
         /// <summary>True when the origin is valid and the axes are unit length, mutually perpendicular and right-handed.</summary>
@@ -142,11 +119,6 @@ namespace Rhino.Geometry
             return Origin + u * XAxis + v * YAxis;
         }
 
-        public Point3d PointAt(double u, double v, double w)
-        {
-            return Origin + u * XAxis + v * YAxis + w * ZAxis;
-        }
-
         /// <summary>The projection of a point onto the plane.</summary>
         public Point3d ClosestPoint(Point3d testPoint)
         {
@@ -167,87 +139,6 @@ namespace Rhino.Geometry
         public double DistanceTo(Point3d testPoint)
         {
             return (testPoint - Origin) * ZAxis;
-        }
-
-        /// <summary>The plane value of a point: its signed distance along the normal.</summary>
-        public double ValueAt(Point3d p)
-        {
-            return DistanceTo(p);
-        }
-
-        /// <summary>Coefficients a, b, c, d of ax + by + cz + d = 0.</summary>
-        public double[] GetPlaneEquation()
-        {
-            return new[] { ZAxis.X, ZAxis.Y, ZAxis.Z, -(ZAxis.X * Origin.X + ZAxis.Y * Origin.Y + ZAxis.Z * Origin.Z) };
-        }
-
-        /// <summary>Plane coordinates (x, y, z) of a world point.</summary>
-        public bool RemapToPlaneSpace(Point3d ptSample, out Point3d ptPlane)
-        {
-            Vector3d v = ptSample - Origin;
-            ptPlane = new Point3d(v * XAxis, v * YAxis, v * ZAxis);
-            return true;
-        }
-
-        /// <summary>Swaps the X and Y axes and reverses the normal.</summary>
-        public void Flip()
-        {
-            Vector3d x = XAxis;
-            XAxis = YAxis;
-            YAxis = x;
-            ZAxis = -ZAxis;
-        }
-
-        /// <summary>Transforms the origin and the axis end points, then rebuilds an orthonormal frame.</summary>
-        public bool Transform(Transform xform)
-        {
-            if (!IsValid)
-            {
-                return false;
-            }
-            Point3d o = xform * Origin;
-            Vector3d x = xform * (Origin + XAxis) - o;
-            Vector3d y = xform * (Origin + YAxis) - o;
-            Plane result = new Plane(o, x, y);
-            if (!result.IsValid)
-            {
-                return false;
-            }
-            this = result;
-            return true;
-        }
-
-        public bool Translate(Vector3d delta)
-        {
-            if (!delta.IsValid)
-            {
-                return false;
-            }
-            Origin += delta;
-            return true;
-        }
-
-        /// <summary>Rotates the axes about an axis through the origin.</summary>
-        public bool Rotate(double angle, Vector3d axis)
-        {
-            return Rotate(angle, axis, Origin);
-        }
-
-        public bool Rotate(double angle, Vector3d axis, Point3d centerOfRotation)
-        {
-            if (!axis.IsValid || axis.IsZero)
-            {
-                return false;
-            }
-            return Transform(Geometry.Transform.Rotation(angle, axis, centerOfRotation));
-        }
-
-        public bool EpsilonEquals(Plane other, double epsilon)
-        {
-            return Origin.EpsilonEquals(other.Origin, epsilon)
-                && XAxis.EpsilonEquals(other.XAxis, epsilon)
-                && YAxis.EpsilonEquals(other.YAxis, epsilon)
-                && ZAxis.EpsilonEquals(other.ZAxis, epsilon);
         }
 
         public static bool operator ==(Plane a, Plane b) => a.Origin == b.Origin && a.XAxis == b.XAxis && a.YAxis == b.YAxis && a.ZAxis == b.ZAxis;

@@ -1,10 +1,9 @@
 // Stand-in for RhinoCommon (Rhino's SDK): Rhino.Geometry.Transform, a 4x4 matrix acting on column vectors (p' = M p).
 using System;
-using System.Globalization;
 
 namespace Rhino.Geometry
 {
-    public struct Transform : IEquatable<Transform>
+    public struct Transform
     {
         /// <summary>A transform with the given value on the diagonal and zeros elsewhere.</summary>
         public Transform(double diagonalValue)
@@ -89,22 +88,6 @@ namespace Rhino.Geometry
         public static Transform Identity => new Transform(1.0);
         public static Transform ZeroTransformation => new Transform(0.0);
 
-        public static Transform Unset
-        {
-            get
-            {
-                var t = new Transform();
-                for (int r = 0; r < 4; r++)
-                {
-                    for (int c = 0; c < 4; c++)
-                    {
-                        t[r, c] = RhinoMath.UnsetValue;
-                    }
-                }
-                return t;
-            }
-        }
-
         public bool IsValid
         {
             get
@@ -122,8 +105,6 @@ namespace Rhino.Geometry
                 return true;
             }
         }
-
-        public bool IsIdentity => this == Identity;
 
         public double Determinant
         {
@@ -161,151 +142,10 @@ namespace Rhino.Geometry
             return t;
         }
 
-        /// <summary>Non-uniform scale along the axes of a plane, about its origin.</summary>
-        public static Transform Scale(Plane plane, double xScaleFactor, double yScaleFactor, double zScaleFactor)
-        {
-            var local = Identity;
-            local.M00 = xScaleFactor;
-            local.M11 = yScaleFactor;
-            local.M22 = zScaleFactor;
-            return FromFrame(plane) * local * ToFrame(plane);
-        }
-
-        /// <summary>Rotation by an angle (radians, right-hand rule) about an axis through a center point.</summary>
-        public static Transform Rotation(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter)
-        {
-            return Rotation(Math.Sin(angleRadians), Math.Cos(angleRadians), rotationAxis, rotationCenter);
-        }
-
-        /// <summary>Rotation about the world Z axis through a center point.</summary>
-        public static Transform Rotation(double angleRadians, Point3d rotationCenter)
-        {
-            return Rotation(angleRadians, Vector3d.ZAxis, rotationCenter);
-        }
-
-        public static Transform Rotation(double sinAngle, double cosAngle, Vector3d rotationAxis, Point3d rotationCenter)
-        {
-            Vector3d a = rotationAxis;
-            if (!a.Unitize())
-            {
-                return Identity;
-            }
-            double s = sinAngle, c = cosAngle, k = 1.0 - c;
-            double x = a.X, y = a.Y, z = a.Z;
-            var t = Identity;
-            t.M00 = c + x * x * k;
-            t.M01 = x * y * k - z * s;
-            t.M02 = x * z * k + y * s;
-            t.M10 = y * x * k + z * s;
-            t.M11 = c + y * y * k;
-            t.M12 = y * z * k - x * s;
-            t.M20 = z * x * k - y * s;
-            t.M21 = z * y * k + x * s;
-            t.M22 = c + z * z * k;
-            // Keep the center fixed: translation = center - R center.
-            t.M03 = rotationCenter.X - (t.M00 * rotationCenter.X + t.M01 * rotationCenter.Y + t.M02 * rotationCenter.Z);
-            t.M13 = rotationCenter.Y - (t.M10 * rotationCenter.X + t.M11 * rotationCenter.Y + t.M12 * rotationCenter.Z);
-            t.M23 = rotationCenter.Z - (t.M20 * rotationCenter.X + t.M21 * rotationCenter.Y + t.M22 * rotationCenter.Z);
-            return t;
-        }
-
-        /// <summary>The rotation about center that turns startDirection into endDirection (the shortest way).</summary>
-        public static Transform Rotation(Vector3d startDirection, Vector3d endDirection, Point3d rotationCenter)
-        {
-            Vector3d a = startDirection, b = endDirection;
-            if (!a.Unitize() || !b.Unitize())
-            {
-                return Identity;
-            }
-            Vector3d axis = Vector3d.CrossProduct(a, b);
-            double sin = axis.Length;
-            double cos = a * b;
-            if (sin <= RhinoMath.ZeroTolerance)
-            {
-                if (cos > 0.0)
-                {
-                    return Identity;
-                }
-                axis.PerpendicularTo(a);
-                return Rotation(0.0, -1.0, axis, rotationCenter);
-            }
-            return Rotation(sin, cos, axis, rotationCenter);
-        }
-
         /// <summary>Maps plane0 onto plane1: a point with coordinates (u, v, w) in plane0 goes to the point with the same coordinates in plane1.</summary>
         public static Transform PlaneToPlane(Plane plane0, Plane plane1)
         {
             return FromFrame(plane1) * ToFrame(plane0);
-        }
-
-        /// <summary>
-        /// Change of basis: maps the coordinates of a point in plane0 to its coordinates in plane1
-        /// (ChangeBasis(Plane.WorldXY, plane) turns world coordinates into plane coordinates).
-        /// </summary>
-        public static Transform ChangeBasis(Plane plane0, Plane plane1)
-        {
-            return ToFrame(plane1) * FromFrame(plane0);
-        }
-
-        /// <summary>Reflection in a plane.</summary>
-        public static Transform Mirror(Plane mirrorPlane)
-        {
-            return Mirror(mirrorPlane.Origin, mirrorPlane.ZAxis);
-        }
-
-        public static Transform Mirror(Point3d pointOnMirrorPlane, Vector3d normalToMirrorPlane)
-        {
-            Vector3d n = normalToMirrorPlane;
-            if (!n.Unitize())
-            {
-                return Identity;
-            }
-            double d = (Vector3d)pointOnMirrorPlane * n;
-            var t = Identity;
-            for (int r = 0; r < 3; r++)
-            {
-                for (int c = 0; c < 3; c++)
-                {
-                    t[r, c] = (r == c ? 1.0 : 0.0) - 2.0 * n[r] * n[c];
-                }
-                t[r, 3] = 2.0 * d * n[r];
-            }
-            return t;
-        }
-
-        /// <summary>Orthogonal projection onto a plane.</summary>
-        public static Transform PlanarProjection(Plane plane)
-        {
-            Vector3d n = plane.ZAxis;
-            double d = (Vector3d)plane.Origin * n;
-            var t = Identity;
-            for (int r = 0; r < 3; r++)
-            {
-                for (int c = 0; c < 3; c++)
-                {
-                    t[r, c] = (r == c ? 1.0 : 0.0) - n[r] * n[c];
-                }
-                t[r, 3] = d * n[r];
-            }
-            return t;
-        }
-
-        public static Transform Multiply(Transform a, Transform b)
-        {
-            return a * b;
-        }
-
-        public Transform Transpose()
-        {
-            var t = new Transform();
-            for (int r = 0; r < 4; r++)
-            {
-                for (int c = 0; c < 4; c++)
-                {
-                    t[r, c] = this[c, r];
-                }
-            }
-            return t;
         }
 
         /// <summary>Inverts the matrix by Gauss-Jordan elimination with partial pivoting; false when singular.</summary>
@@ -387,58 +227,6 @@ namespace Rhino.Geometry
                 z /= w;
             }
             return new Point3d(x, y, z);
-        }
-
-        /// <summary>Transforms a vector by the upper 3x3 part (translation does not apply to vectors).</summary>
-        public static Vector3d operator *(Transform m, Vector3d v)
-        {
-            return new Vector3d(
-                m.M00 * v.X + m.M01 * v.Y + m.M02 * v.Z,
-                m.M10 * v.X + m.M11 * v.Y + m.M12 * v.Z,
-                m.M20 * v.X + m.M21 * v.Y + m.M22 * v.Z);
-        }
-
-        public static bool operator ==(Transform a, Transform b)
-        {
-            for (int r = 0; r < 4; r++)
-            {
-                for (int c = 0; c < 4; c++)
-                {
-                    if (a[r, c] != b[r, c])
-                    {
-                        return false;
-                    }
-                }
-            }
-            return true;
-        }
-
-        public static bool operator !=(Transform a, Transform b) => !(a == b);
-
-        public bool Equals(Transform other) => this == other;
-        public override bool Equals(object obj) => obj is Transform other && this == other;
-
-        public override int GetHashCode()
-        {
-            int h = 17;
-            for (int r = 0; r < 4; r++)
-            {
-                for (int c = 0; c < 4; c++)
-                {
-                    h = h * 31 + this[r, c].GetHashCode();
-                }
-            }
-            return h;
-        }
-
-        public override string ToString()
-        {
-            var rows = new string[4];
-            for (int r = 0; r < 4; r++)
-            {
-                rows[r] = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", this[r, 0], this[r, 1], this[r, 2], this[r, 3]);
-            }
-            return string.Join("\n", rows);
         }
 
         /// <summary>Local (plane) coordinates to world: columns are the axes, last column the origin.</summary>

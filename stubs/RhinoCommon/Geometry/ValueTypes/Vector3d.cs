@@ -13,20 +13,6 @@ namespace Rhino.Geometry
             Z = z;
         }
 
-        public Vector3d(Point3d point)
-        {
-            X = point.X;
-            Y = point.Y;
-            Z = point.Z;
-        }
-
-        public Vector3d(Vector3d vector)
-        {
-            X = vector.X;
-            Y = vector.Y;
-            Z = vector.Z;
-        }
-
         public double X { get; set; }
         public double Y { get; set; }
         public double Z { get; set; }
@@ -41,8 +27,6 @@ namespace Rhino.Geometry
 
         /// <summary>True when all three components are exactly zero.</summary>
         public bool IsZero => X == 0.0 && Y == 0.0 && Z == 0.0;
-
-        public bool IsUnitVector => IsValid && Math.Abs(Length - 1.0) <= RhinoMath.SqrtEpsilon;
 
         public double Length
         {
@@ -64,8 +48,6 @@ namespace Rhino.Geometry
 
         public double SquareLength => X * X + Y * Y + Z * Z;
 
-        public double MaximumCoordinate => Math.Max(Math.Abs(X), Math.Max(Math.Abs(Y), Math.Abs(Z)));
-
         public double this[int index]
         {
             get
@@ -75,16 +57,6 @@ namespace Rhino.Geometry
                     case 0: return X;
                     case 1: return Y;
                     case 2: return Z;
-                    default: throw new IndexOutOfRangeException();
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: X = value; break;
-                    case 1: Y = value; break;
-                    case 2: Z = value; break;
                     default: throw new IndexOutOfRangeException();
                 }
             }
@@ -112,34 +84,6 @@ namespace Rhino.Geometry
         public bool IsTiny(double tolerance)
         {
             return Math.Abs(X) <= tolerance && Math.Abs(Y) <= tolerance && Math.Abs(Z) <= tolerance;
-        }
-
-        public bool IsTiny()
-        {
-            return IsTiny(RhinoMath.ZeroTolerance);
-        }
-
-        public bool Reverse()
-        {
-            if (!IsValid)
-            {
-                return false;
-            }
-            X = -X;
-            Y = -Y;
-            Z = -Z;
-            return true;
-        }
-
-        /// <summary>Rotates this vector about an axis (right-hand rule) by an angle in radians.</summary>
-        public bool Rotate(double angleRadians, Vector3d rotationAxis)
-        {
-            if (!IsValid || !rotationAxis.IsValid || rotationAxis.IsTiny(0.0) || double.IsNaN(angleRadians))
-            {
-                return false;
-            }
-            this = Geometry.Transform.Rotation(angleRadians, rotationAxis, Point3d.Origin) * this;
-            return true;
         }
 
         /// <summary>
@@ -197,34 +141,6 @@ namespace Rhino.Geometry
             return 0;
         }
 
-        public bool IsPerpendicularTo(Vector3d other)
-        {
-            return IsPerpendicularTo(other, RhinoMath.DefaultAngleTolerance);
-        }
-
-        public bool IsPerpendicularTo(Vector3d other, double angleTolerance)
-        {
-            double la = Length, lb = other.Length;
-            if (la <= 0.0 || lb <= 0.0 || !IsValid || !other.IsValid)
-            {
-                return false;
-            }
-            double cos = (X * other.X + Y * other.Y + Z * other.Z) / (la * lb);
-            return Math.Abs(cos) <= Math.Sin(angleTolerance);
-        }
-
-        public void Transform(Transform transformation)
-        {
-            this = transformation * this;
-        }
-
-        public bool EpsilonEquals(Vector3d other, double epsilon)
-        {
-            return RhinoMath.EpsilonEquals(X, other.X, epsilon)
-                && RhinoMath.EpsilonEquals(Y, other.Y, epsilon)
-                && RhinoMath.EpsilonEquals(Z, other.Z, epsilon);
-        }
-
         public static Vector3d CrossProduct(Vector3d a, Vector3d b)
         {
             return new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
@@ -232,12 +148,6 @@ namespace Rhino.Geometry
 
         /// <summary>Dot product.</summary>
         public static double Multiply(Vector3d a, Vector3d b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
-        public static Vector3d Multiply(Vector3d vector, double t) => vector * t;
-        public static Vector3d Multiply(double t, Vector3d vector) => vector * t;
-        public static Vector3d Add(Vector3d a, Vector3d b) => a + b;
-        public static Vector3d Subtract(Vector3d a, Vector3d b) => a - b;
-        public static Vector3d Negate(Vector3d vector) => -vector;
-        public static Vector3d Divide(Vector3d vector, double t) => vector / t;
 
         /// <summary>Angle between two vectors in [0, pi]; UnsetValue when a vector is zero.</summary>
         public static double VectorAngle(Vector3d a, Vector3d b)
@@ -256,27 +166,6 @@ namespace Rhino.Geometry
                 dot = -1.0;
             }
             return Math.Acos(dot);
-        }
-
-        /// <summary>Angle from a to b measured counter-clockwise about the plane's normal, in [0, 2pi).</summary>
-        public static double VectorAngle(Vector3d a, Vector3d b, Plane plane)
-        {
-            double ax = Multiply(a, plane.XAxis), ay = Multiply(a, plane.YAxis);
-            double bx = Multiply(b, plane.XAxis), by = Multiply(b, plane.YAxis);
-            if ((ax == 0.0 && ay == 0.0) || (bx == 0.0 && by == 0.0))
-            {
-                return RhinoMath.UnsetValue;
-            }
-            double angle = Math.Atan2(by, bx) - Math.Atan2(ay, ax);
-            if (angle < 0.0)
-            {
-                angle += 2.0 * Math.PI;
-            }
-            if (angle >= 2.0 * Math.PI)
-            {
-                angle -= 2.0 * Math.PI;
-            }
-            return angle;
         }
 
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
