@@ -704,10 +704,10 @@ namespace lornenor.Writers
                 // (PLPZ+2.000).
                 string zExpr = passZ >= 0 ? $"(PLPZ-{F3(passZ)})" : $"(PLPZ+{F3(-passZ)})";
 
-                string compStr = op.ToolCompensation == ToolCompensation.Left ? " G41" : "";
+                string compStr = op.ToolCompensation == ToolCompensation.Left ? " G41"
+                    : op.ToolCompensation == ToolCompensation.Right ? " G42" : "";
 
-                // The first move undoes the approach offset. Radius compensation G41 is switched
-                // on only for Left compensation.
+                // The first move undoes the approach offset and switches radius compensation on.
                 sb.AppendLine($"N{_lineNum} G1 XI={F3(-dx)} YI={F3(-dy)} F={F3(plunge)}{compStr}");
                 _lineNum += 10;
                 sb.AppendLine($"N{_lineNum} G1 ZI={F3(-op.StartZ)}");

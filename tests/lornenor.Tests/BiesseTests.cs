@@ -175,7 +175,7 @@ namespace lornenor.Tests
             // Route: a 40 x 20 rectangle, automatic passes for 24 mm with step 5, left compensation.
             Curve rect = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(40, 0, 0), new Point3d(40, 20, 0), new Point3d(0, 20, 0), new Point3d(0, 0, 0) });
             list.Add(new RouteOp { OperationId = "route_0", Tool = mill, SourceCurve = rect, ArcSegments = ArcFitting.FitCurve(rect, 0.01),
-                DepthPasses = new List<double> { 19, 14, 9, 4, -2 }, ToolCompensation = ToolCompensation.Left,
+                DepthPasses = new List<double> { 19, 14, 9, 4, -2 }, ToolCompensation = ToolCompensation.Right,
                 Approach = new ApproachMove(-6, 0), Retract = new RetractMove(6, 0), StartZ = -(12 + 3.23) });
 
             // Pocket: a surface tilted 30 degrees, step-over 5 (half the 10 mm tool).
@@ -238,8 +238,8 @@ namespace lornenor.Tests
             Assert.Equal(new[] { "G1 ZI=34.0 F=5.0", "G1 ZI=14.5", "G1 XI=1300.0*PAA F=8.0", "G1 ZI=14.5 F=5.0", "G1 XI=-1300.0*PAA F=8.0",
                 "G1 G300 ZI=-29.0 FZ=5.0", "G1 G300 M5 ZI=-34.0" }, After("GEOMETRIA DEL TAGLIO", 7));
 
-            // Route: lead-in with G41, one plunge per pass relative to PLPZ, the rectangle, lead-out with G40.
-            Assert.Equal(new[] { "G1 G300 X=-6.000 Y=0.000 Z=-15.230", "M41", "G1 XI=6.000 YI=0.000 F=3.000 G41", "G1 ZI=15.230",
+            // Route: lead-in with G42 (right compensation), one plunge per pass relative to PLPZ, the rectangle, lead-out with G40.
+            Assert.Equal(new[] { "G1 G300 X=-6.000 Y=0.000 Z=-15.230", "M41", "G1 XI=6.000 YI=0.000 F=3.000 G42", "G1 ZI=15.230",
                 "G1 ZI=(PLPZ-19.000)", "G1 XI=40.000 YI=0.000 F=6.000", "G1 XI=0.000 YI=20.000 F=6.000", "G1 XI=-40.000 YI=0.000 F=6.000",
                 "G1 XI=0.000 YI=-20.000 F=6.000", "G1 ZI=-(PLPZ-19.000) F=3.000", "G1 ZI=-15.230", "G1 XI=6.000 YI=0.000 G40" },
                 From("G1 G300 X=-6.000 Y=0.000 Z=-15.230", 12));

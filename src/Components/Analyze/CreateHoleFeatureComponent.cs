@@ -103,6 +103,8 @@ namespace lornenor.Components.Analyze
                     var midPt = edge.PointAtNormalizedLength(0.5);
                     // Skip if this midpoint is on baseFace (wall-base junction)
                     if (boundaryMidpts.Any(p => p.DistanceTo(midPt) < tol)) continue;
+                    // A seam edge (the wall meets itself) is no rim
+                    if (edge.AdjacentFaces().Length > 1) continue;
                     // Check if adjacent to another wall face
                     bool adjacent = wallFaces.Where(w => w != wall).Any(w => w.Edges.Any(e =>
                         e.PointAtNormalizedLength(0.5).DistanceTo(midPt) < tol));

@@ -197,9 +197,6 @@ namespace lornenor.Components.Generate
 
             if (Math.Abs(m.B) < anti)
             {
-                // At B=0 the orientation depends on A and C separately, so zeroing A here also
-                // changes the orientation when A was not 0.
-                m.A = 0;               // KUKA convention → A = 0
                 if (m.C < 0) m.C += 360;
                 if (m.C > 180) m.C -= 360;
                 return;
@@ -224,14 +221,14 @@ namespace lornenor.Components.Generate
                 var m = models[i];
 
                 // Points with |B| ≥ 88 keep the combined wrist angle but take A from the last
-                // point below 88, or 0 if none. Example: prevA=10, A=30, C=20, B=89 gives sum 50,
+                // point below 88, or 0 if none. Example: prevA=10, A=30, C=20, B=-89 gives sum 50,
                 // so A=10 and C=40.
                 if (Math.Abs(m.B) >= 88)
                 {
-                    double sum = (m.B > 0) ? (m.A + m.C) : (m.A - m.C);
+                    double sum = (m.B < 0) ? (m.A + m.C) : (m.A - m.C);
 
                     m.A = prevA;
-                    m.C = (m.B > 0) ? (sum - prevA) : (prevA - sum);
+                    m.C = (m.B < 0) ? (sum - prevA) : (prevA - sum);
                 }
                 else
                 {

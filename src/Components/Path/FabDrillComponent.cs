@@ -59,6 +59,7 @@ namespace lornenor.Components.Path
             if (!DA.GetData(1, ref tool)) return;
             DA.GetData(2, ref depth);
             DA.GetData(3, ref normal);
+            normal.Unitize();
             DA.GetData(4, ref thickness);
 
             // Default depth to through-drill if 0

@@ -60,6 +60,7 @@ namespace lornenor.Components.Path
             if (!DA.GetData(1, ref tool)) return;
             DA.GetData(2, ref overrun);
             DA.GetData(3, ref normal);
+            normal.Unitize();
             DA.GetData(4, ref thickness);
 
             // A non-positive tool step-down falls back to 14.5 mm per pass.

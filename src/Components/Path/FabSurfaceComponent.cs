@@ -70,7 +70,7 @@ namespace lornenor.Components.Path
             // The normal is sampled at the face point closest to its bounding-box center, so a
             // curved face gives a single representative orientation.
             face.ClosestPoint(face.GetBoundingBox(true).Center, out u, out v);
-            Vector3d normal = face.NormalAt(u, v);
+            Vector3d normal = -face.NormalAt(u, v);
 
             var cbAngles = CoordinateTransform.NormalToCB(normal);
             double cAngle = cbAngles.Item1;
