@@ -186,15 +186,17 @@ namespace lornenor.FabToolPathGenerator
                 ? endMillTool.Defaults.StepDown
                 : 6.5;
 
+            // A hole shallower than the board ends at its bottom; a through hole goes to base + 2mm.
+            double bottomZ = depth < thickness - 0.001 ? thickness - depth : -2.0;
             double currentZ = thickness - stepDown;
-            // Passes are stepped from thickness, not from holeDepth, which is only used by the
-            // drill. Example: thickness 20 with step 6.5 gives 13.5, 7.0, 0.5, -2.0.
-            while (currentZ > 0)
+            // Passes are stepped down from thickness. Example: thickness 20 with step 6.5 gives
+            // 13.5, 7.0, 0.5, -2.0 through, and 13.5, 10.0 for a hole 10 deep.
+            while (currentZ > Math.Max(bottomZ, 0.0))
             {
                 depthPasses.Add(currentZ);
                 currentZ -= stepDown;
             }
-            depthPasses.Add(-2.0); // final pass always goes to base + 2mm
+            depthPasses.Add(bottomZ);
 
             // fit the offset curve with arcs
             var arcSegments = ArcFitting.FitCurve(offsetCurve, 0.01);

@@ -277,9 +277,9 @@ namespace lornenor.FeatureEngine
                 List<FaceNode> wallFaces =
                                 GetWallFacesFromEdges(faceNode, faceNode.OuterLoopEdgeIndices, faceNode.FaceIndex, 2);
 
-                // The IsAssigned check repeats the guard above; wall faces may already be assigned
-                // and are reassigned here without a check.
-                if (wallFaces.Count > 0 && !faceNode.IsAssigned)
+                // The IsAssigned check repeats the guard above; walls already claimed by another
+                // feature leave the face alone, as for inner loops.
+                if (wallFaces.Count > 0 && !faceNode.IsAssigned && !wallFaces.Any(w => w.IsAssigned))
                 {
                     Log($"Found {wallFaces.Count} wall faces connected to Face {faceNode.FaceIndex} via outer loop edges");
 

@@ -46,9 +46,8 @@ namespace lornenor.FeatureEngine
             PocketType = other.PocketType;
             PocketBaseShape = other.PocketBaseShape;
             PocketShape = other.PocketShape;
-            // This list is shared with the source rather than copied, so adding to it on either
-            // object shows up in both.
-            PocketEdgeLoopIndices = other.PocketEdgeLoopIndices;
+            HasIsland = other.HasIsland;
+            PocketEdgeLoopIndices = new List<int>(other.PocketEdgeLoopIndices);
             BaseFaces = new List<Brep>();
             foreach (Brep b in other.BaseFaces) { BaseFaces.Add(b?.DuplicateBrep()); }
             BaseFacesIndices = new List<int>(other.BaseFacesIndices);

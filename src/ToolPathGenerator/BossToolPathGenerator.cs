@@ -256,8 +256,9 @@ namespace lornenor.ToolPathGenerator
             // single flat set.
             if (isEndmill && stepDown > 0 && originalBrep != null)
             {
-                // bottomPoint is the target depth taken from the original solid. topPoint is the
-                // face centroid, with the parameter midpoint as the fallback.
+                // bottomPoint is where the face normal leaves the original solid's bounding box,
+                // the stock surface above the face. topPoint is the face centroid, with the
+                // parameter midpoint as the fallback.
                 Plane postCNCPlane = MovePathUtility.SearchHomePositionForFace(baseFace, originalBrep, 0);
                 Point3d bottomPoint = postCNCPlane.Origin;
                 AreaMassProperties? wallAMP = AreaMassProperties.Compute(baseFace);
@@ -270,9 +271,9 @@ namespace lornenor.ToolPathGenerator
                 if (totalHeight > 0.001)
                 {
                     heightVec.Unitize();
-                    // moveVec first drops the curves from the face down to the bottom. heightVec *
-                    // existingHeight then lifts them back. Pass 0 is therefore at the bottom and
-                    // later passes rise, ending at the face level.
+                    // moveVec first lifts the curves from the face to the stock surface. heightVec *
+                    // existingHeight then lowers them again. Pass 0 is therefore on the stock
+                    // surface and later passes go down, ending at the face level.
                     Vector3d moveVec = bottomPoint - topPoint;
                     // For example, a 12 mm height at a 5 mm step gives 3. The loop then runs 0..3,
                     // so there are 4 passes at heights 0, 5, 10 and 12, clamped by Math.Min.
@@ -303,8 +304,8 @@ namespace lornenor.ToolPathGenerator
             // =====================================================
             if (heightPasses.Count > 1)
             {
-                // The safe plane sits BossTopOffset above the first curve of pass 0, along the
-                // face normal. Links between passes travel on this plane.
+                // The safe plane sits BossTopOffset above the first curve of pass 0, on the stock
+                // surface, along the face normal. Links between passes travel on this plane.
                 Point3d topSafePoint = heightPasses[0][0].PointAtStart + faceNormal * BossTopOffset;
                 Plane safePlane = new Plane(topSafePoint, faceNormal);
                 Point3d lastEndPoint = topSafePoint;
@@ -313,8 +314,8 @@ namespace lornenor.ToolPathGenerator
                 {
                     var currentPass = heightPasses[passIdx];
 
-                    // Pass 0 is never added to the outputs here; only the passes from index 1 on
-                    // are emitted.
+                    // Pass 0, on the stock surface, has nothing to cut and is not added to the
+                    // outputs; only the passes from index 1 on are emitted.
                     if (passIdx > 0)
                     {
                         Point3d currentStart = currentPass[0].PointAtStart;

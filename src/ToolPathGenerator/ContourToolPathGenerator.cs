@@ -439,9 +439,12 @@ namespace lornenor.ToolPathGenerator
             BoundingBox bbox = isPlanar
                 ? topFace.GetBoundingBox(surfacePlane)
                 : topFace.GetBoundingBox(true);
-            // The pass count is based on the Y extent of the bounding box. On planar faces this is
-            // measured in the face plane, and on other faces in world coordinates.
-            double dimension = bbox.Max.Y - bbox.Min.Y;
+            // The passes step across V. On planar faces the V extent is the Y extent of the box in
+            // the face plane, whose Y axis is the V direction; on other faces it is the length of
+            // the V iso curve through the middle of U.
+            double dimension = isPlanar
+                ? bbox.Max.Y - bbox.Min.Y
+                : topFace.IsoCurve(1, topFace.Domain(0).Mid).GetLength();
             // The result is rounded up and is always at least 1; for example a span of 95 with a
             // step of 20 gives 5 passes.
             return Math.Max(1, (int)Math.Ceiling(dimension / stepSize));

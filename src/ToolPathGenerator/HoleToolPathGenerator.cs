@@ -100,8 +100,7 @@ namespace lornenor.ToolPathGenerator
                 return;
             }
 
-            // Other hole types produce no cut paths, yet approach moves, orientation and face
-            // marking still run.
+            // Other hole types produce no cut paths; their faces are then not marked.
             if (
                 holeFeature.HoleType == HoleType.straight ||
                 holeFeature.HoleType == HoleType.inclined
@@ -113,7 +112,9 @@ namespace lornenor.ToolPathGenerator
             AddApproachPaths();
             
             ToolPathUtility.OrientPlanesForRobot(homePosition, planeList, toolPathPlaneModels);
-            MarkFacesAsProcessed();
+            // Only a hole that got a cut path counts as done.
+            if (toolPathModels.Count > 0)
+                MarkFacesAsProcessed();
         }
 
         // ---------- Utility stuff ----------

@@ -266,8 +266,9 @@ namespace lornenor.ToolPathGenerator
             var qThis = QuaternionFromPlane(thisOriented);
 
             // Check if the direct path is safe
-            // Direct path: last -> closest point on this home -> this home
-            var directClosest = thisOriented.ClosestPoint(lastOriented.Origin);
+            // Direct path, as SmoothSegmentDirect runs it: last -> closest point on the last home
+            // to this home -> this home
+            var directClosest = lastOriented.ClosestPoint(thisOriented.Origin);
             var directLine = new LineCurve(lastOriented.Origin, directClosest);
             var directLine2 = new LineCurve(directClosest, thisOriented.Origin);
             bool directIntersects = CurveIntersectsBrep(directLine, originalBrep, intersectionTol)
@@ -300,9 +301,10 @@ namespace lornenor.ToolPathGenerator
                     SearchHomePositionForFace(faceContourFeatures[candidateIndex].BaseFace.Faces[0], originalBrep, faceOffset: 100.0));
                 var qCandidate = QuaternionFromPlane(candidateHome);
 
-                // Still check for obstacles along the path through the candidate home position
-                var c1 = candidateHome.ClosestPoint(lastOriented.Origin);
-                var c2 = thisOriented.ClosestPoint(c1);
+                // Still check for obstacles along the path through the candidate home position:
+                // the points where the two smooth segments below rotate the tool.
+                var c1 = lastOriented.ClosestPoint(candidateHome.Origin);
+                var c2 = candidateHome.ClosestPoint(thisOriented.Origin);
 
                 var line1 = new LineCurve(lastOriented.Origin, c1);
                 var line1b = new LineCurve(c1, c2);
@@ -314,8 +316,10 @@ namespace lornenor.ToolPathGenerator
                 {
                     var candidateSegment = SmoothSegmentDirect(lastOriented, candidateHome, false);
                     // The second segment drops its start so the candidate home itself is not
-                    // emitted. Only its projections carry its orientation.
+                    // emitted. Only its projections carry its orientation. The route ends at the
+                    // target home, as the direct one does.
                     candidateSegment.AddRange(SmoothSegmentDirect(candidateHome, thisOriented, true));
+                    candidateSegment.Add(thisOriented);
                     return candidateSegment;
                 }
             }

@@ -428,7 +428,8 @@ namespace lornenor.ToolPathGenerator
                     var innerCurve = loop.To3dCurve();
                     if (innerCurve != null)
                     {
-                        // 凹構造判定: InnerLoopのうち、実際に残すべき（凹ではない）境界のみオフセット
+                        // A loop whose edges are all concave is the foot of an island, which stays and
+                        // is offset; other inner loops are holes in the floor, with nothing to keep.
                         bool shouldOffset = true;
                         // With no concave info, or fewer entries than inner loops, a loop defaults
                         // to being offset, that is kept as an island.
@@ -455,7 +456,7 @@ namespace lornenor.ToolPathGenerator
                                 offsetInnerBoundaries.Add(offsetResult[0]);
                             }
                         }
-                        // shouldOffset == false: 凹構造はそもそも残さない（何もしない）
+                        // shouldOffset == false: a hole in the floor, nothing to keep
                     }
 
                     innerLoopIndex++;

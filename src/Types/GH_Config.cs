@@ -76,7 +76,7 @@ namespace lornenor.Types
         public override IGH_Goo Duplicate()
         {
             // The duplicate holds a clone of the value, matching what CastTo hands out.
-            return new GH_Config(Value.Clone() as IConfigBase);
+            return new GH_Config(Value?.Clone() as IConfigBase);
         }
 
         public override string ToString()

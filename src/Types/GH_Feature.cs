@@ -67,7 +67,7 @@ namespace lornenor.Types
         public override IGH_Goo Duplicate()
         {
             // The duplicate holds a clone, so edits to it do not reach the original feature.
-            return new GH_Feature(Value.Clone() as IFeatureBase);
+            return new GH_Feature(Value?.Clone() as IFeatureBase);
         }
 
         public override string ToString()

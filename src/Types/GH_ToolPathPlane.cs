@@ -68,7 +68,7 @@ namespace lornenor.Types
         public override IGH_Goo Duplicate()
         {
             // The duplicate holds a clone, keeping downstream copies independent of this value.
-            return new GH_ToolPathPlane(Value.Clone() as ToolPathPlaneModel);
+            return new GH_ToolPathPlane(Value?.Clone() as ToolPathPlaneModel);
         }
 
         public override string ToString()

@@ -73,18 +73,14 @@ namespace lornenor.Utilities
             double yi = end.Y - start.Y;
             double radius = arc.Radius;
             
-            // Determine CW or CCW by checking curve orientation
-            // A simpler check: cross product of (Start - Center) and (End - Center) Z component
-            Point3d cent = arc.Center;
-            Vector3d v1 = start - cent;
-            Vector3d v2 = end - cent;
-            // Z of (start-center) x (end-center): negative means a clockwise turn in the XY plane,
-            // judged only by the end points.
-            double cross = v1.X * v2.Y - v1.Y * v2.X;
+            // Determine CW or CCW by checking curve orientation: an arc turns counter-clockwise
+            // about its plane's normal, so a normal pointing down (negative Z) means a clockwise
+            // turn in the XY plane, whatever the sweep.
+            double normalZ = arc.Plane.ZAxis.Z;
             
             // Radius sign encodes direction: positive for CW and negative for CCW, so consumers
             // must read both the type and the sign.
-            if (cross < 0)
+            if (normalZ < 0)
             {
                 // Clockwise
                 segments.Add(new ArcSegment(ArcSegmentType.CW, xi, yi, radius));
@@ -134,8 +130,9 @@ namespace lornenor.Utilities
             // Roughly one line per tolerance of length, with at least 10; for example 50 units at
             // 0.01 gives 5000 lines.
             int count = Math.Max(10, (int)(curve.GetLength() / tolerance));
-            // Reparameterizes the passed curve in place so that i/count walks from start to end;
-            // the caller's curve keeps this new domain.
+            // Reparameterizes a copy so that i/count walks from start to end; the caller's curve
+            // keeps its domain.
+            curve = curve.DuplicateCurve();
             curve.Domain = new Interval(0.0, 1.0);
             Point3d lastPt = curve.PointAtStart;
             for (int i = 1; i <= count; i++)

@@ -116,7 +116,8 @@ namespace lornenor.Utilities
                 }
             }
 
-            Vector3d v1 = longestCurve.PointAtEnd - longestCurve.PointAtStart;
+            // A closed curve has no chord, so its start tangent is taken instead.
+            Vector3d v1 = longestCurve.IsClosed ? longestCurve.TangentAtStart : longestCurve.PointAtEnd - longestCurve.PointAtStart;
             // The chord of the longest curve is projected into the face plane so the rectangle
             // axes stay in the face.
             v1 = v1 - (v1 * normal) * normal;

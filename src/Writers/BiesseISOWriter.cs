@@ -406,8 +406,13 @@ namespace lornenor.Writers
             _lineNum += 10;
             sb.AppendLine($"N{_lineNum} G1 G179");
             _lineNum += 10;
-            // With usePANC, C is written as the machine variable PANC rather than a number, and B
-            // always gets five decimals.
+            // With usePANC, C is set into the machine variable PANC and written as PANC rather
+            // than a number, and B always gets five decimals.
+            if (usePANC)
+            {
+                sb.AppendLine($"N{_lineNum} PANC={F5(c)}");
+                _lineNum += 10;
+            }
             sb.AppendLine($"N{_lineNum} X={F3(x)} Y={F3(y)} G1 G300 G280 " + (usePANC ? "FX100 FY100 " : "") +
                          (usePANC ? "C=PANC B=" + F5(b) : FormatCB(c, b)));
             _lineNum += 10;
@@ -571,13 +576,14 @@ namespace lornenor.Writers
             _lineNum += 10;
 
             // When the same tool ran the previous operation, the PSC2 lift-and-rotate approach is
-            // skipped and only the PANC move is written. The comparison uses the Biesse tool name,
-            // and that name is set after each operation in GenerateContornatura05.
+            // skipped and only the PANC move is written; it starts the spindle that the previous
+            // cleanup stopped. The comparison uses the Biesse tool name, and that name is set
+            // after each operation in GenerateContornatura05.
             if (_previousToolName == toolName)
             {
                 sb.AppendLine($"N{_lineNum} PANC={F1(op.CAngle)}");
                 _lineNum += 10;
-                sb.AppendLine($"N{_lineNum} X=QAX Y=QAY G1 G300 G280 FX=100 FY=100 C=PANC B={F1(op.BAngle)}");
+                sb.AppendLine($"N{_lineNum} X=QAX Y=QAY G1 G300 G280 FX=100 FY=100 C=PANC B={F1(op.BAngle)} M3 S={speed}");
                 _lineNum += 10;
             }
             else
@@ -627,8 +633,9 @@ namespace lornenor.Writers
             if (isAngledCut)
             {
                 double tanB = Math.Tan(op.BAngle * Math.PI / 180.0);
-                // B equal to 0 gives an infinite tangent, which makes cotB zero.
-                double cotB = 1.0 / tanB;
+                // B equal to 0 gives a zero tangent; cotB is then taken as zero, as for a vertical
+                // blade.
+                double cotB = Math.Abs(tanB) < 1e-9 ? 0.0 : 1.0 / tanB;
                 double zInit = 34.0;
                 double xInit = zInit * cotB;
                 sb.AppendLine($"N{_lineNum} G1 YI={F3(xInit)} ZI={F3(zInit)} F={F1(plunge)}");

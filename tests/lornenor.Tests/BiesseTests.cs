@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Rhino.Geometry;
+using lornenor.Components.Path;
 using lornenor.DataModels;
 using lornenor.FabToolPathGenerator;
 using lornenor.FeatureEngine;
@@ -118,6 +120,8 @@ namespace lornenor.Tests
             Assert.Equal(10, Regex.Matches(iso, "PAN=1 ST1=\"SAW_300\" ST2=\"NULL\" ST4=\"NULL\" L=PCUA").Count);
             Assert.Single(Regex.Matches(iso, "PAN=1 ST1=\"ENDMILL_10\" ST2=\"NULL\" ST4=\"NULL\" L=PCUA").Cast<Match>());
             Assert.Equal(10, Regex.Matches(iso, "L=GPRELAMA5AX").Count);
+            // The nine saw cuts after the first keep the blade and start the spindle the cleanup stopped.
+            Assert.Equal(9, Regex.Matches(iso, "FX=100 FY=100 C=PANC B=90.0 M3 S=4500").Count);
             Assert.Contains("QX=-150.000 QY=0.0 QZ=-209.0 QAX=-150.000 QAY=0.0 DDX=400.0", iso);
             Assert.Contains("G1 XI=400.0*PAA F=8.0", iso);
             Assert.Single(Regex.Matches(iso, "PAN=1 ST1=\"DRILL_8\" ST2=\"NULL\" ST4=\"NULL\" L=PCUA").Cast<Match>());
@@ -149,6 +153,12 @@ namespace lornenor.Tests
                 route.ArcSegments.Select(s => (Math.Round(s.DeltaX, 6), Math.Round(s.DeltaY, 6))));
             Assert.Equal(-(25 + 3.23), route.StartZ, 9);
             Assert.Empty(messages);
+
+            // A blind hole 10 deep in a 24 mm board, with no drill to fit it, is routed down to its bottom only.
+            Curve Ring(double z) => new ArcCurve(new Circle(new Plane(new Point3d(50, 40, z), Vector3d.ZAxis), 10));
+            var blind = new HoleFeature { HoleStartCurve = Ring(24), HoleEndCurve = Ring(14) };
+            var blindRoute = Assert.IsType<RouteOp>(Assert.Single(Generate(new[] { blind }, Library, 24, messages)));
+            Assert.Equal(new[] { 19.0, 14.0 }, blindRoute.DepthPasses);
 
             // An endmill wider than the 8 mm hole can't route it; saw-only tools leave holes and pockets with a message and no operation.
             Assert.Empty(Generate(features.OfType<HoleFeature>(), new List<ToolDefinition> { Library[1] }, 50, messages));
@@ -247,7 +257,7 @@ namespace lornenor.Tests
             Assert.Contains("G1 ZI=(PLPZ+2.000)", program);
 
             // Pocket: tilted, so C=PANC and the segment Z compensation; Y measured from LPY.
-            Assert.Contains("X=100.000 Y=200.000 G1 G300 G280 FX100 FY100 C=PANC B=30.00000", program);
+            Assert.Equal(new[] { "PANC=0.00000", "X=100.000 Y=200.000 G1 G300 G280 FX100 FY100 C=PANC B=30.00000" }, From("PANC=0.00000", 2));
             Assert.Contains("G1 G300 X=100.000 Y=LPY-400.000 Z=14.000", program);
             Assert.Equal(2, Regex.Matches(program, "G1 YI=1.250 ZI=-0.722 F=4.800").Count);
             Assert.Contains("G1 XI=2.500 YI=0.003 ZI=-0.001 F=4.800", program);
@@ -261,6 +271,31 @@ namespace lornenor.Tests
 
             // The last operation is a contouring one: it ends with M211 and the X, Y, Z axes.
             Assert.Matches(@"M211\r?\nN\d+ AX=X,Y,Z\r?\n\r?\n%\r?\n%\r?\n%", program);
+
+            // A blade at B 0 plunges with no Y travel.
+            var level = new FabOperationList(new MaterialDef(800, 600, 24, 1));
+            level.Add(new SawOp { OperationId = "saw_1", Tool = saw, CutLine = new Line(0, 0, 0, 1000, 0, 0), CAngle = 180, BAngle = 0,
+                DepthPerPass = 14.5, TravelDistance = 1300, QX = -150, QZ = -209, QAX = -150, DDX = 1300 });
+            Assert.Contains("G1 YI=0.000 ZI=34.000 F=5.0", new BiesseISOWriter(level, new MachineProfile()).Generate());
+        }
+
+        [Fact]
+        public void CreateBiesseOperationsGeneratesABossOrStepOnceWhenItsFaceIsVisitedAgain()
+        {
+            var features = PartFeatures(out _);
+            var logs = new List<string>();
+            object[] args = { 0, features.OfType<PocketFeature>().ToList(), features.OfType<HoleFeature>().ToList(),
+                features.OfType<BossFeature>().ToList(), features.OfType<StepFeature>().ToList(), Library, 50.0,
+                new List<FabOperation>(), logs, new HashSet<int>(), new HashSet<int>(), new HashSet<int>(), new HashSet<int>() };
+            var visit = typeof(BiesseAutoPathComponent).GetMethod("ProcessChildFeatures", BindingFlags.NonPublic | BindingFlags.Instance);
+            var component = new BiesseAutoPathComponent();
+            // The boss's top face 15 and the step's floor 5, each visited twice.
+            foreach (int face in new[] { 15, 5, 15, 5 })
+            {
+                args[0] = face;
+                visit.Invoke(component, args);
+            }
+            Assert.Equal(new[] { "Warning: Boss feature fab generation is not yet implemented.", "Warning: Step feature fab generation is not yet implemented." }, logs);
         }
     }
 }

@@ -41,6 +41,13 @@ namespace lornenor.Tests
             reversed.Reverse();
             var back = ArcFitting.FitCurve(reversed);
             Assert.Equal(2, back.Count(s => s.Type == ArcSegmentType.CW && System.Math.Abs(s.Radius - 5) < 1e-6));
+
+            // An arc of more than half a turn, and a whole circle run clockwise, keep their direction.
+            var threeQuarters = ArcFitting.FitCurve(new ArcCurve(new Arc(new Circle(Plane.WorldXY, 5), new Interval(0, 1.5 * System.Math.PI)))).Single();
+            Assert.Equal((ArcSegmentType.CCW, -5.0), (threeQuarters.Type, System.Math.Round(threeQuarters.Radius, 6)));
+            Curve circle = new ArcCurve(new Circle(Plane.WorldXY, 5));
+            circle.Reverse();
+            Assert.Equal(ArcSegmentType.CW, ArcFitting.FitCurve(circle).Single().Type);
         }
 
         [Fact]

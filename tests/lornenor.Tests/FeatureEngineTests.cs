@@ -120,6 +120,11 @@ namespace lornenor.Tests
                         Assert.Equal(pocket.ParentFaceIndex, pocketCopy.ParentFaceIndex);
                         Assert.NotNull(pocketCopy.ParentFace);
                         Assert.Equal(pocket.BaseFacesIndices, pocketCopy.BaseFacesIndices);
+                        Assert.Equal(pocket.PocketEdgeLoopIndices, pocketCopy.PocketEdgeLoopIndices);
+                        pocketCopy.PocketEdgeLoopIndices.Add(-1);
+                        Assert.DoesNotContain(-1, pocket.PocketEdgeLoopIndices);
+                        pocket.HasIsland = true;
+                        Assert.True(((PocketFeature)pocket.Clone()).HasIsland);
                         break;
                     case StepFeature step:
                         var stepCopy = (StepFeature)copy;

@@ -8,6 +8,7 @@ using lornenor.FeatureEngine;
 using lornenor.ToolDataModels;
 using lornenor.ToolPathGenerator;
 using lornenor.Types;
+using lornenor.Utilities;
 using Xunit;
 
 namespace lornenor.Tests
@@ -101,6 +102,7 @@ namespace lornenor.Tests
             Assert.Equal(new[] { "穴の深さ 42 はドリルの深さ 41 より大きい場合があります。" }, tooShort.errorMessages);
             Assert.Empty(tooShort.planeList);
             Assert.Equal("", tooShort.toolIDUsed);
+            Assert.Empty(tooShort.currentProcessedFaces);
         }
 
         [Fact]
@@ -141,7 +143,7 @@ namespace lornenor.Tests
         }
 
         [Fact]
-        public void ContourSawsOnlyTheFaceLeftInsideTheStock()
+        public void ContourSawsOnlyTheFaceLeftInsideTheStockAndMillsRoundFaces()
         {
             var settings = PathSettings();
             foreach (var contour in Features.OfType<FaceContourFeature>())
@@ -174,6 +176,21 @@ namespace lornenor.Tests
                 Assert.Equal(210.0, home.OriginX, 9);
                 AssertApproachAndRetract(gen.toolPathPlaneModels, home, cuts[0].Origin, cuts[cuts.Count - 1].Origin);
             }
+
+            // A round end face, bounded by one closed edge, still gives the two horizontal sides of its box, higher first.
+            Brep disc = Brep.CreatePlanarBreps(new Curve[] { new ArcCurve(new Circle(new Plane(new Point3d(0, 30, 20), Vector3d.XAxis), 10)) }, TestPart.Tol)[0];
+            var sides = ContourUtility.SelectSawCutLinesBoundingBox(disc.Faces[0], disc, disc);
+            Assert.Equal(new[] { 30.0, 10.0 }, sides.Select(l => Math.Round(l.From.Z, 9)));
+            Assert.All(sides, l => Assert.Equal(20.0, l.Length, 9));
+
+            // A round face 10 high, which no saw cuts, is milled in passes one step-over (5) apart across its height.
+            var arc = new ArcCurve(new Arc(new Circle(Plane.WorldXY, 20), new Interval(-Math.PI / 2, Math.PI / 2)));
+            var round = new FaceContourFeature { BaseFace = Surface.CreateExtrusion(arc, new Vector3d(0, 0, 10)).ToBrep() };
+            round.DetermineProperties();
+            var mill = new ContourToolPathGenerator(round, Library, new List<int>(), new Plane(new Point3d(120, 0, 5), Vector3d.XAxis), null);
+            mill.GenerateToolPath();
+            Assert.Equal("ENDMILL_10", mill.toolIDUsed);
+            Assert.Equal(new[] { 0.0, 5.0 }, mill.planeList.Skip(1).Take(mill.planeList.Count - 2).Select(p => Math.Round(p.OriginZ, 9)).Distinct());
         }
 
         [Fact]
@@ -189,10 +206,9 @@ namespace lornenor.Tests
             int backIndex = faces.FindIndex(f => f.BaseFaceIndex == 3);
             var moves = MovePathUtility.FaceHomeToFaceHomeSmoothMovement(front, back, backIndex, Stock, faces);
             Assert.All(moves, p => Assert.True(p.IsValid));
-            // It leaves with the front's pose and arrives on the back's home plane with its pose.
+            // It leaves with the front's pose and arrives at the back's home with its pose.
             AssertPlane(front.Origin, front.ZAxis, moves[0]);
-            Assert.Equal(0.0, Math.Round(back.DistanceTo(moves[moves.Count - 1].Origin), 9));
-            Assert.True((moves[moves.Count - 1].ZAxis - back.ZAxis).Length < 1e-9);
+            AssertPlane(back.Origin, back.ZAxis, moves[moves.Count - 1]);
             Assert.False(Hits(moves.Select(p => p.Origin).Append(back.Origin).ToArray()));
 
             bool Hits(Point3d[] route)

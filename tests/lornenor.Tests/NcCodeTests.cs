@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using Grasshopper.Kernel.Data;
 using lornenor.Components.Generate;
 using lornenor.ToolPathGenerator;
@@ -30,6 +32,8 @@ namespace lornenor.Tests
                 new Plane(new Point3d(50, 0, 20), new Vector3d(-1, 0, 0), new Vector3d(0, 0, 1)),  // facing -Y: B = 0
                 tilted,
                 Plane.WorldXY,                                                                      // Z up: B = 90
+                new Plane(new Point3d(0, 0, 80), new Vector3d(1, 1, 0), new Vector3d(-1, 1, 0)),    // Z up, turned: B = 90
+                new Plane(new Point3d(0, 0, 80), new Vector3d(1, 1, 0), new Vector3d(1, -1, 0)),    // Z down, turned: B = -90
             };
             foreach (bool fixSingularities in new[] { false, true })
             {
@@ -44,6 +48,22 @@ namespace lornenor.Tests
                     var rebuilt = Call<KUKAprcCore.Geometry.Plane>(typeof(GCodeToPRCComponent), "KukaAbcToPlane", m.X, m.Y, m.Z, m.A, m.B, m.C);
                     Assert.True(Distance(rebuilt.XAxis, planes[i].XAxis) < 1e-9, $"X of plane {i} (fix {fixSingularities})");
                     Assert.True(Distance(rebuilt.ZAxis, planes[i].ZAxis) < 1e-9, $"Z of plane {i} (fix {fixSingularities})");
+                }
+
+                // On a system with comma decimals the NC text keeps dots, and GCode to prc reads it back.
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                try
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                    string nc = Call<StringBuilder>(typeof(NCGeneratorComponent), "WriteGCodeStringsFromToolPathPlaneModel", tree, fixSingularities).ToString();
+                    var read = Call<List<GCodeModel>>(typeof(GCodeToPRCComponent), "ParseNCLines", nc);
+                    Assert.Equal(models.Count, read.Count);
+                    double[] Values(GCodeModel m) => new[] { m.X, m.Y, m.Z, m.A, m.B, m.C };
+                    Assert.All(models.Zip(read, (m, r) => Values(m).Zip(Values(r), (a, b) => Math.Abs(a - b)).Max()), d => Assert.True(d < 1e-4));
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
                 }
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Grasshopper.Kernel;
 using KUKAprcCore.Geometry;
 using KUKAprcCore.PRC_Classes;
@@ -94,8 +95,9 @@ namespace lornenor.Components.Generate
             double cosB = Math.Cos(B), sinB = Math.Sin(B);
             double cosC = Math.Cos(C), sinC = Math.Sin(C);
 
-            // The X axis is the first column and the Y axis the second column of the ZYX rotation
-            // Rz(A)·Ry(B)·Rx(C). Example: A=B=C=0 gives X=(0,0,1) and Y=(0,1,0).
+            // The X axis is the third column and the Y axis the second column of the ZYX rotation
+            // Rz(A)·Ry(B)·Rx(C): the tool frame's X is the plane's reversed normal, as the NC
+            // generator takes it. Example: A=B=C=0 gives X=(0,0,1) and Y=(0,1,0).
             var xAxis = new Vector3d(
                 cosA * sinB * cosC + sinA * sinC,
                 sinA * sinB * cosC - cosA * sinC,
@@ -127,15 +129,14 @@ namespace lornenor.Components.Generate
                 Match match = LineRegex.Match(line);
                 if (!match.Success) continue;
 
-                // double.Parse uses the current culture, so on a system whose decimal separator is
-                // a comma "12.5" fails or misreads; the NC writer formats with the current culture
-                // as well, so both must agree.
-                double x = double.Parse(match.Groups["x"].Value);
-                double y = double.Parse(match.Groups["y"].Value);
-                double z = double.Parse(match.Groups["z"].Value);
-                double a = double.Parse(match.Groups["a"].Value);
-                double b = double.Parse(match.Groups["b"].Value);
-                double c = double.Parse(match.Groups["c"].Value);
+                // The NC writer writes dot decimals whatever the culture, so they are read the
+                // same way.
+                double x = double.Parse(match.Groups["x"].Value, CultureInfo.InvariantCulture);
+                double y = double.Parse(match.Groups["y"].Value, CultureInfo.InvariantCulture);
+                double z = double.Parse(match.Groups["z"].Value, CultureInfo.InvariantCulture);
+                double a = double.Parse(match.Groups["a"].Value, CultureInfo.InvariantCulture);
+                double b = double.Parse(match.Groups["b"].Value, CultureInfo.InvariantCulture);
+                double c = double.Parse(match.Groups["c"].Value, CultureInfo.InvariantCulture);
 
                 models.Add(new GCodeModel(x, y, z, a, b, c));
             }

@@ -89,7 +89,7 @@ namespace lornenor.Components.Generate
                     if (((GH_ToolPathPlane)p).Value.ToolPathType == ToolPathType.ToolChange) { continue; }
                     Rhino.Geometry.Plane value = ((GH_ToolPathPlane)p).Value.ToolPathPlane;
                     GCodeModel gcm = gCodeModels[branchCount++];
-                    gcode.AppendLine($"G1 X{value.OriginX:F4} Y{value.OriginY:F4} Z{value.OriginZ:F4} A{gcm.A:F4} B{gcm.B:F4} C{gcm.C:F4}");
+                    gcode.AppendLine(FormattableString.Invariant($"G1 X{value.OriginX:F4} Y{value.OriginY:F4} Z{value.OriginZ:F4} A{gcm.A:F4} B{gcm.B:F4} C{gcm.C:F4}"));
                 }
             }
             gcode.AppendLine("M30");
@@ -115,7 +115,7 @@ namespace lornenor.Components.Generate
                     if (p.Value.ToolPathType == ToolPathType.ToolChange) { continue; }
                     Rhino.Geometry.Plane value = p.Value.ToolPathPlane;
                     GCodeModel gcm = gCodeModels[branchCount++];
-                    krl.Add($"LIN {{X {value.OriginX:F4}, Y {value.OriginY:F4}, Z {value.OriginZ:F4}, A {gcm.A:F4}, B {gcm.B:F4}, C {gcm.C:F4}, E1 0, E2 0, E3 0, E4 0}}");
+                    krl.Add(FormattableString.Invariant($"LIN {{X {value.OriginX:F4}, Y {value.OriginY:F4}, Z {value.OriginZ:F4}, A {gcm.A:F4}, B {gcm.B:F4}, C {gcm.C:F4}, E1 0, E2 0, E3 0, E4 0}}"));
                 }
             }
             return krl;
@@ -181,16 +181,16 @@ namespace lornenor.Components.Generate
             // Only handle true wrist singularities
             if (Math.Abs(m.B - 90) < anti)
             {
-                // At B=±90 only A+C (or A−C) is meaningful, so both are zeroed; this discards the
-                // sum and changes the orientation unless it was already 0.
-                m.A = 0; // IMPORTANT: no 90 here
+                // At B=+90 only A−C is meaningful (A+C at B=−90), so it is kept in A and C is
+                // zeroed.
+                m.A = NormalizeAngle(m.A - m.C); // IMPORTANT: no 90 here
                 m.C = 0; // psi = 0
                 return;
             }
 
             if (Math.Abs(m.B + 90) < anti)
             {
-                m.A = 0; // do NOT set -90
+                m.A = NormalizeAngle(m.A + m.C); // do NOT set -90
                 m.C = 0; // psi = 0
                 return;
             }
@@ -283,7 +283,7 @@ namespace lornenor.Components.Generate
                 {
                     Rhino.Geometry.Plane value = ((GH_Plane)p).Value;
                     PlaneToKukaABC(value, out double A, out double B, out double C);
-                    gcode.AppendLine($"G1 X{value.OriginX:F4} Y{value.OriginY:F4} Z{value.OriginZ:F4} A{A:F4} B{B:F4} C{C:F4}");
+                    gcode.AppendLine(FormattableString.Invariant($"G1 X{value.OriginX:F4} Y{value.OriginY:F4} Z{value.OriginZ:F4} A{A:F4} B{B:F4} C{C:F4}"));
                 }
             }
             gcode.AppendLine("M30");
@@ -303,7 +303,7 @@ namespace lornenor.Components.Generate
                 {
                     Rhino.Geometry.Plane value = ((Grasshopper.Kernel.Types.GH_Plane)p).Value;
                     PlaneToKukaABC(value, out double A, out double B, out double C);
-                    krl.Add($"LIN {{X {value.OriginX:F4}, Y {value.OriginY:F4}, Z {value.OriginZ:F4}, A {A:F4}, B {B:F4}, C {C:F4}, E1 0, E2 0, E3 0, E4 0}}");
+                    krl.Add(FormattableString.Invariant($"LIN {{X {value.OriginX:F4}, Y {value.OriginY:F4}, Z {value.OriginZ:F4}, A {A:F4}, B {B:F4}, C {C:F4}, E1 0, E2 0, E3 0, E4 0}}"));
                 }
             }
             return krl;
@@ -345,9 +345,16 @@ namespace lornenor.Components.Generate
             B = Math.Atan2(-zZ, Math.Sqrt(zX * zX + zY * zY));
             A = Math.Atan2(zY, zX);
             // C uses the Z components of the Y and X axes; A uses the negated Z axis instead.
-            // Together these form a different factorisation from the one KukaAbcToPlane inverts,
-            // so converting there and back need not reproduce the plane.
+            // With the tool frame [-z | y | x] this is the ZYX factorisation that KukaAbcToPlane
+            // inverts.
             C = Math.Atan2(yZ, xZ);
+            // With the tool frame's X vertical (B = ±90) both are undefined; only A−C (B = +90) or
+            // A+C (B = −90) is, and it turns the X axis about the vertical: it goes into A, C is 0.
+            if (Math.Sqrt(zX * zX + zY * zY) < 1e-6)
+            {
+                A = B > 0 ? Math.Atan2(xY, xX) : Math.Atan2(-xY, -xX);
+                C = 0;
+            }
 
             // Convert to degrees
             A = A * (180.0 / Math.PI);

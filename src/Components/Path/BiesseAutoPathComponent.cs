@@ -133,6 +133,8 @@ namespace lornenor.Components.Path
             // Track which features have been processed to avoid duplicates
             var processedHoles = new HashSet<int>();
             var processedPockets = new HashSet<int>();
+            var processedBosses = new HashSet<int>();
+            var processedSteps = new HashSet<int>();
 
             // --- Process contours first (largest features, topological order) ---
 
@@ -151,7 +153,7 @@ namespace lornenor.Components.Path
 
                 // Process child features ON this contour's base face
                 ProcessChildFeatures(contour.BaseFaceIndex, pockets, holes, bosses, steps,
-                    tools, thickness, allOps, logs, processedHoles, processedPockets);
+                    tools, thickness, allOps, logs, processedHoles, processedPockets, processedBosses, processedSteps);
             }
 
             // --- Process remaining orphan features (not child of any processed contour) ---
@@ -186,6 +188,28 @@ namespace lornenor.Components.Path
                 {
                     logs.Add($"  Pocket[{pocket.Index}] (orphan): {pocketOps[0].OperationType}");
                 }
+            }
+
+            foreach (var boss in bosses)
+            {
+                if (processedBosses.Contains(boss.Index)) continue;
+
+                var bossGen = new FabBossGenerator(boss, tools, thickness);
+                var bossOps = bossGen.GenerateOperations();
+                CollectMessages(bossGen.errorMessages, bossGen.warningMessages, logs);
+                allOps.AddRange(bossOps);
+                processedBosses.Add(boss.Index);
+            }
+
+            foreach (var step in steps)
+            {
+                if (processedSteps.Contains(step.Index)) continue;
+
+                var stepGen = new FabStepGenerator(step, tools, thickness);
+                var stepOps = stepGen.GenerateOperations();
+                CollectMessages(stepGen.errorMessages, stepGen.warningMessages, logs);
+                allOps.AddRange(stepOps);
+                processedSteps.Add(step.Index);
             }
 
             // --- Sort operations for optimal machining order ---
@@ -252,7 +276,8 @@ namespace lornenor.Components.Path
             List<BossFeature> bossFeatures, List<StepFeature> stepFeatures,
             List<ToolDefinition> tools, double thickness,
             List<FabOperation> allOps, List<string> logs,
-            HashSet<int> processedHoles, HashSet<int> processedPockets)
+            HashSet<int> processedHoles, HashSet<int> processedPockets,
+            HashSet<int> processedBosses, HashSet<int> processedSteps)
         {
             // Pockets on this face
             foreach (var pocket in pocketFeatures)
@@ -279,7 +304,7 @@ namespace lornenor.Components.Path
                 {
                     ProcessChildFeatures(childFace, pocketFeatures, holeFeatures,
                         bossFeatures, stepFeatures, tools, thickness,
-                        allOps, logs, processedHoles, processedPockets);
+                        allOps, logs, processedHoles, processedPockets, processedBosses, processedSteps);
                 }
             }
 
@@ -307,28 +332,30 @@ namespace lornenor.Components.Path
             // Bosses on this face
             foreach (var boss in bossFeatures)
             {
-                // Bosses match on any of their parent faces and are not marked, so a boss on two
-                // visited faces yields operations twice.
-                if (!boss.ParentFaceIndices.Contains(parentFaceIndex))
+                // Bosses match on any of their parent faces; the processed set keeps a boss on two
+                // visited faces from being generated twice.
+                if (!boss.ParentFaceIndices.Contains(parentFaceIndex) || processedBosses.Contains(boss.Index))
                     continue;
 
                 var bossGen = new FabBossGenerator(boss, tools, thickness);
                 var bossOps = bossGen.GenerateOperations();
                 CollectMessages(bossGen.errorMessages, bossGen.warningMessages, logs);
                 allOps.AddRange(bossOps);
+                processedBosses.Add(boss.Index);
             }
 
             // Steps on this face
             foreach (var step in stepFeatures)
             {
                 // Steps match on their base face, not on a parent face.
-                if (step.BaseFaceIndex != parentFaceIndex)
+                if (step.BaseFaceIndex != parentFaceIndex || processedSteps.Contains(step.Index))
                     continue;
 
                 var stepGen = new FabStepGenerator(step, tools, thickness);
                 var stepOps = stepGen.GenerateOperations();
                 CollectMessages(stepGen.errorMessages, stepGen.warningMessages, logs);
                 allOps.AddRange(stepOps);
+                processedSteps.Add(step.Index);
             }
         }
 

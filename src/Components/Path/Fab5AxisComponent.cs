@@ -66,8 +66,17 @@ namespace lornenor.Components.Path
             DA.GetData(4, ref numPasses);
             DA.GetData(5, ref thickness);
 
-            // Both rails are reparameterised to 0..1, so the same t picks the same fraction of
-            // each rail's domain.
+            // t divides by the divisions, so fewer than one gives no usable point.
+            if (divisions < 1)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Divisions must be at least 1.");
+                return;
+            }
+
+            // Copies of both rails are reparameterised to 0..1, so the same t picks the same
+            // fraction of each rail's domain and the input curves keep theirs.
+            railA = railA.DuplicateCurve();
+            railB = railB.DuplicateCurve();
             railA.Domain = new Interval(0, 1);
             railB.Domain = new Interval(0, 1);
 
@@ -84,7 +93,6 @@ namespace lornenor.Components.Path
                 var pass = new FiveAxisPass();
 
                 // This gives divisions + 1 points. With 100 divisions, t runs 0, 0.01, …, 1.
-                // Divisions must be positive, since t divides by it.
                 for (int i = 0; i <= divisions; i++)
                 {
                     double t = (double)i / divisions;

@@ -71,6 +71,8 @@ namespace lornenor.Components.Path
             // curved face gives a single representative orientation.
             face.ClosestPoint(face.GetBoundingBox(true).Center, out u, out v);
             Vector3d normal = -face.NormalAt(u, v);
+            // NormalAt gives the surface's normal; a face turned against its surface points the other way.
+            if (face.OrientationIsReversed) normal = -normal;
 
             var cbAngles = CoordinateTransform.NormalToCB(normal);
             double cAngle = cbAngles.Item1;

@@ -104,10 +104,9 @@ namespace lornenor.Components.Path
             // Note: Isolated features (not attached to processed contours) can be mapped here as well
             foreach (var hole in holes)
             {
-                // A hole counts as already handled when any operation id contains "hole_" and "_"
-                // followed by its index. The substring test can also match a longer index, for
-                // example index 1 against "_12", so such holes would be skipped.
-                if (!generatedOps.Any(op => op.OperationId.Contains("hole_") && op.OperationId.Contains($"_{hole.Index}")))
+                // A hole counts as already handled when any operation id contains "hole_" and ends
+                // with "_" followed by its index.
+                if (!generatedOps.Any(op => op.OperationId.Contains("hole_") && op.OperationId.EndsWith($"_{hole.Index}")))
                 {
                     var holeGen = new FabHoleGenerator(hole, tools, thickness);
                     var ops = holeGen.GenerateOperations();
@@ -121,7 +120,7 @@ namespace lornenor.Components.Path
             // a contour, never on their own.
             foreach (var pocket in pockets)
             {
-                if (!generatedOps.Any(op => op.OperationId.Contains("pocket_") && op.OperationId.Contains($"_{pocket.Index}")))
+                if (!generatedOps.Any(op => op.OperationId.Contains("pocket_") && op.OperationId.EndsWith($"_{pocket.Index}")))
                 {
                     var pocketGen = new FabPocketGenerator(pocket, tools, thickness);
                     var ops = pocketGen.GenerateOperations();
@@ -194,7 +193,9 @@ namespace lornenor.Components.Path
             // Find child holes
             foreach (var hole in holeFeatures)
             {
-                if (hole.ParentFaceIndices.Contains(parentFaceIndex))
+                // A hole already generated under another of its parent faces is not made again.
+                if (hole.ParentFaceIndices.Contains(parentFaceIndex)
+                    && !allOps.Any(op => op.OperationId.Contains("hole_") && op.OperationId.EndsWith($"_{hole.Index}")))
                 {
                     var holeGen = new FabHoleGenerator(hole, tools, thickness);
                     var ops = holeGen.GenerateOperations();

@@ -219,9 +219,9 @@ namespace lornenor.Components.Path
                     // Use index + face ref
                     if (faces.Count > 0)
                     {
-                        // The index is clamped to the last face so that later features never index
-                        // past the face list.
-                        var faceIndex = Math.Min(i, faces.Count - 1);
+                        // The index of this feature's own face in the face list, or -1 when the
+                        // feature is no face contour, so that no candidate face is left out.
+                        var faceIndex = faces.IndexOf(feat as FaceContourFeature);
                         homeMovePlaneLists = MovePathUtility.FaceHomeToFaceHomeSmoothMovement(lastHomePosition, home, faceIndex, originalBrep, faces);
                     }
                     // Move to home position directly

@@ -6,8 +6,8 @@ namespace Rhino.Geometry
 {
     /// <summary>
     /// A face: its underlying surface, an outer loop and any inner loops. Surface queries answer for the
-    /// untrimmed surface, as in Rhino; NormalAt and TryGetPlane follow the face orientation, so the faces of a
-    /// closed Brep made by JoinBreps point outwards.
+    /// untrimmed surface, as in Rhino (NormalAt too: a caller turns it by OrientationIsReversed); TryGetPlane
+    /// follows the face orientation. JoinBreps turns the surfaces, so the faces of a closed Brep point outwards.
     /// </summary>
     public class BrepFace : Surface
     {
@@ -31,6 +31,9 @@ namespace Rhino.Geometry
         public int FaceIndex => m_index;
 
         public int SurfaceIndex => m_surfaceIndex;
+
+        /// <summary>True when the face is turned against its surface.</summary>
+        public bool OrientationIsReversed => m_reversed;
 
         public BrepLoopList Loops => new BrepLoopList(m_loops);
 
@@ -89,8 +92,7 @@ namespace Rhino.Geometry
 
         public override Vector3d NormalAt(double u, double v)
         {
-            Vector3d n = Srf.NormalAt(u, v);
-            return m_reversed ? -n : n;
+            return Srf.NormalAt(u, v);
         }
 
         public override bool ClosestPoint(Point3d testPoint, out double u, out double v)
