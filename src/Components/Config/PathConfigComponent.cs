@@ -57,19 +57,18 @@ namespace lornenor.Components.Config
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             if (!License.LicenseManager.IsLicensed) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, License.LicenseManager.InvalidReason); return; }
-            // Despite the names, the first value is the plane interval and the second the home
-            // offset; the literals are overwritten whenever GetData succeeds.
-            double inputTolerance = 5.0;
-            double inputShiftValue = 0.0;
+            // The literals are overwritten whenever GetData succeeds.
+            double planeInterval = 5.0;
+            double homePositionOffset = 0.0;
 
-            DA.GetData(0, ref inputTolerance);
-            DA.GetData(1, ref inputShiftValue);
+            DA.GetData(0, ref planeInterval);
+            DA.GetData(1, ref homePositionOffset);
 
             // A new PathConfig is created on every solve, so downstream components never share a
             // mutable instance.
             var pathConfig = new PathConfig();
-            pathConfig.PlaneInterval = inputTolerance;
-            pathConfig.HomePositionOffset = inputShiftValue;
+            pathConfig.PlaneInterval = planeInterval;
+            pathConfig.HomePositionOffset = homePositionOffset;
 
             DA.SetData(0, pathConfig);
         }
