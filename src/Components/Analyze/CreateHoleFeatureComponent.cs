@@ -93,7 +93,7 @@ namespace lornenor.Components.Analyze
                     boundaryMidpts.Add(e.PointAtNormalizedLength(0.5));
 
             // Find rim edge curves (not shared with another wall)
-            var wallWallCurves = new List<Curve>();
+            var rimCurves = new List<Curve>();
             foreach (var wall in wallFaces)
             {
                 foreach (var edge in wall.Edges)
@@ -111,14 +111,14 @@ namespace lornenor.Components.Analyze
                     // Wall-wall matching is quadratic in total edge count, which is acceptable for
                     // the few faces in a hole.
                     if (!adjacent)
-                        wallWallCurves.Add(edge.DuplicateCurve());
+                        rimCurves.Add(edge.DuplicateCurve());
                 }
             }
 
-            if (wallWallCurves.Count == 0) return;
+            if (rimCurves.Count == 0) return;
 
-            // Join connected wall-wall curves into groups
-            var joined = Curve.JoinCurves(wallWallCurves, tol);
+            // Join connected rim curves into groups
+            var joined = Curve.JoinCurves(rimCurves, tol);
             // JoinCurves can return null or an empty array; either case leaves both curves unset.
             if (joined == null || joined.Length == 0) return;
 
