@@ -72,14 +72,14 @@ namespace lornenor.Components.Generate
             gcode.AppendLine("%");
             gcode.AppendLine("G90 G54");
 
-            List<List<GCodeModel>> gCoderModelTree = BuildAndPostProcessModelTree(planeModelTree, fixSingularities);
+            List<List<GCodeModel>> gCodeModelTree = BuildAndPostProcessModelTree(planeModelTree, fixSingularities);
             int treeCount = 0;
             foreach (GH_Path path in planeModelTree.Paths)
             {
                 var branch = planeModelTree.get_Branch(path);
                 // Models are matched to branches by position, relying on Paths being enumerated in
                 // the same order as in BuildGCodeModelTree.
-                List<GCodeModel> gCodeModels = gCoderModelTree[treeCount++];
+                List<GCodeModel> gCodeModels = gCodeModelTree[treeCount++];
                 int branchCount = 0;
                 foreach (var p in branch)
                 {
@@ -103,12 +103,12 @@ namespace lornenor.Components.Generate
         private static List<string> WriteKRLStringFromToolPathPlaneModel(GH_Structure<Types.GH_ToolPathPlane> planeModelTree, bool fixSingularities)
         {
             List<string> krl = new List<string>();
-            List<List<GCodeModel>> gCoderModelTree = BuildAndPostProcessModelTree(planeModelTree, fixSingularities);
+            List<List<GCodeModel>> gCodeModelTree = BuildAndPostProcessModelTree(planeModelTree, fixSingularities);
             int treeCount = 0;
             foreach (GH_Path path in planeModelTree.Paths)
             {
                 var branch = planeModelTree.get_Branch(path);
-                List<GCodeModel> gCodeModels = gCoderModelTree[treeCount++];
+                List<GCodeModel> gCodeModels = gCodeModelTree[treeCount++];
                 int branchCount = 0;
                 foreach (Types.GH_ToolPathPlane p in branch)
                 {
@@ -126,18 +126,18 @@ namespace lornenor.Components.Generate
         /// </summary>
         private static List<List<GCodeModel>> BuildAndPostProcessModelTree(GH_Structure<Types.GH_ToolPathPlane> planeModelTree, bool fixSingularities)
         {
-            var gCoderModelTree = BuildGCodeModelTree(planeModelTree);
+            var gCodeModelTree = BuildGCodeModelTree(planeModelTree);
             // FixSingularities must run before UnwrapAngleContinuity; unwrapping first would shift
             // A and C by 360 and break the A±C sums that the fix keeps.
             if (fixSingularities)
             {
-                foreach (List<GCodeModel> branch in gCoderModelTree)
+                foreach (List<GCodeModel> branch in gCodeModelTree)
                 {
                     FixSingularities(branch);
                     UnwrapAngleContinuity(branch);
                 }
             }
-            return gCoderModelTree;
+            return gCodeModelTree;
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace lornenor.Components.Generate
         /// </summary>
         private static List<List<GCodeModel>> BuildGCodeModelTree(GH_Structure<Types.GH_ToolPathPlane> planeModelTree)
         {
-            List<List<GCodeModel>> gCoderModelTree = new List<List<GCodeModel>>();
+            List<List<GCodeModel>> gCodeModelTree = new List<List<GCodeModel>>();
             foreach (GH_Path path in planeModelTree.Paths)
             {
                 var branch = planeModelTree.get_Branch(path);
@@ -160,9 +160,9 @@ namespace lornenor.Components.Generate
                     gCodeModels.Add(gcodeModel);
 
                 }
-                gCoderModelTree.Add(gCodeModels);
+                gCodeModelTree.Add(gCodeModels);
             }
-            return gCoderModelTree;
+            return gCodeModelTree;
         }
 
         /// <summary>
