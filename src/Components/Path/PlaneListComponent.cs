@@ -417,9 +417,9 @@ namespace lornenor.Components.Path
 
             // --- LAST HOME POSITION ADDITION (MOVE TO APPROACH PLANE FOR HOME POS) ---
             var lastHomeMovePath = new GH_Path(gh_path_index++);
-            var lastHomeMovePlaneLists = MovePathUtility.GetApproachPlane(robotHomePosition, lastHomePosition);
-            planeListTree.Add(lastHomeMovePlaneLists, lastHomeMovePath);
-            toolPathPlaneModelTree.Add(new ToolPathPlaneModel(lastHomeMovePlaneLists, ToolPathType.Move, "none"), lastHomeMovePath);
+            var lastHomeMovePlane = MovePathUtility.GetApproachPlane(robotHomePosition, lastHomePosition);
+            planeListTree.Add(lastHomeMovePlane, lastHomeMovePath);
+            toolPathPlaneModelTree.Add(new ToolPathPlaneModel(lastHomeMovePlane, ToolPathType.Move, "none"), lastHomeMovePath);
             toolIDsTree.Add("NONE (Move)", lastHomeMovePath);
 
 
@@ -616,8 +616,8 @@ namespace lornenor.Components.Path
                 {
                     if (validContourFaceMap.TryGetValue(parentIndex, out var contourF) && contourF.BaseFace is not null)
                     {
-                        var surfaceBrep = AreaMassProperties.Compute(contourF.BaseFace);
-                        return surfaceBrep?.Centroid ?? contourF.BaseFace.GetBoundingBox(false).Center;
+                        var areaProps = AreaMassProperties.Compute(contourF.BaseFace);
+                        return areaProps?.Centroid ?? contourF.BaseFace.GetBoundingBox(false).Center;
                     }
                 }
                 // A hole whose parents were all filtered out gets the world origin instead of the
@@ -631,36 +631,36 @@ namespace lornenor.Components.Path
                 if (pocketF.ParentFaceIndex >= 0
                     && validContourFaceMap.TryGetValue(pocketF.ParentFaceIndex, out var contourF) && contourF.BaseFace is not null)
                 {
-                    var surfaceBrep = AreaMassProperties.Compute(contourF.BaseFace);
-                    return surfaceBrep?.Centroid ?? contourF.BaseFace.GetBoundingBox(false).Center;
+                    var areaProps = AreaMassProperties.Compute(contourF.BaseFace);
+                    return areaProps?.Centroid ?? contourF.BaseFace.GetBoundingBox(false).Center;
                 }
 
                 if (pocketF.BaseFaces.Count > 0)
                 {
-                    var surfaceBrep = AreaMassProperties.Compute(pocketF.BaseFaces[0]);
-                    return surfaceBrep?.Centroid ?? pocketF.BaseFaces[0].GetBoundingBox(false).Center;
+                    var areaProps = AreaMassProperties.Compute(pocketF.BaseFaces[0]);
+                    return areaProps?.Centroid ?? pocketF.BaseFaces[0].GetBoundingBox(false).Center;
                 }
             }
 
             // --- BossFeature: base face centroid ---
             if (feature is FeatureEngine.BossFeature bossF && bossF.BaseFace is not null)
             {
-                var surfaceBrep = AreaMassProperties.Compute(bossF.BaseFace);
-                return surfaceBrep?.Centroid ?? bossF.BaseFace.GetBoundingBox(false).Center;
+                var areaProps = AreaMassProperties.Compute(bossF.BaseFace);
+                return areaProps?.Centroid ?? bossF.BaseFace.GetBoundingBox(false).Center;
             }
 
             // --- StepFeature: base face centroid ---
             if (feature is FeatureEngine.StepFeature stepF && stepF.BaseFace is not null)
             {
-                var surfaceBrep = AreaMassProperties.Compute(stepF.BaseFace);
-                return surfaceBrep?.Centroid ?? stepF.BaseFace.GetBoundingBox(false).Center;
+                var areaProps = AreaMassProperties.Compute(stepF.BaseFace);
+                return areaProps?.Centroid ?? stepF.BaseFace.GetBoundingBox(false).Center;
             }
 
             // --- FaceContourFeature: base face centroid ---
             if (feature is FeatureEngine.FaceContourFeature contourF2 && contourF2.BaseFace is not null)
             {
-                var surfaceBrep = AreaMassProperties.Compute(contourF2.BaseFace);
-                return surfaceBrep?.Centroid ?? contourF2.BaseFace.GetBoundingBox(false).Center;
+                var areaProps = AreaMassProperties.Compute(contourF2.BaseFace);
+                return areaProps?.Centroid ?? contourF2.BaseFace.GetBoundingBox(false).Center;
             }
 
             // Fallback to origin if no geometry found
@@ -753,13 +753,13 @@ namespace lornenor.Components.Path
                         int currIndex = planeIndex;
 
                         // Berechnung der Achsen-Abweichung (Winkel zwischen x-Achsen und z-Achsen)
-                        double xAngle = Rhino.Geometry.Vector3d.Multiply(prev.XAxis, plane.XAxis);
-                        xAngle = Math.Max(-1.0, Math.Min(1.0, xAngle));
-                        double xAngleDeg = Math.Acos(xAngle) * (180.0 / Math.PI);
+                        double xCos = Rhino.Geometry.Vector3d.Multiply(prev.XAxis, plane.XAxis);
+                        xCos = Math.Max(-1.0, Math.Min(1.0, xCos));
+                        double xAngleDeg = Math.Acos(xCos) * (180.0 / Math.PI);
 
-                        double zAngle = Rhino.Geometry.Vector3d.Multiply(prev.ZAxis, plane.ZAxis);
-                        zAngle = Math.Max(-1.0, Math.Min(1.0, zAngle));
-                        double zAngleDeg = Math.Acos(zAngle) * (180.0 / Math.PI);
+                        double zCos = Rhino.Geometry.Vector3d.Multiply(prev.ZAxis, plane.ZAxis);
+                        zCos = Math.Max(-1.0, Math.Min(1.0, zCos));
+                        double zAngleDeg = Math.Acos(zCos) * (180.0 / Math.PI);
 
                         // KUKA-Warnung bei hartem Flip um mehr als 90 Grad
                         if (xAngleDeg > 90.0)
