@@ -724,7 +724,7 @@ namespace lornenor.Components.Path
             // --- 2. SEARCH NEAREST SAFE FACE (using MovePathUtility) ---
             var homePlane = MovePathUtility.SearchHomePositionForFace(baseFace, originalBrep, faceOffset);
 
-            // if hole, write the roughfinder position for Debug
+            // if hole, write the searched home position for Debug
             if (feature is FeatureEngine.HoleFeature) RhinoApp.WriteLine("Searched Home positions: " + homePlane.Origin.ToString());
             // --- 3. RETURN BASE HOME-POSITION ---
             return MovePathUtility.SearchHomePositionForFace(baseFace, originalBrep, faceOffset);
