@@ -94,7 +94,7 @@ namespace lornenor.FeatureEngine
             // previous values.
             if (this.BaseFace == null || this.AllFaces.Count < 2) return;
 
-            Vector3d baseNormal = GeoemtryCalculations.GetFaceNormal(this.BaseFace);
+            Vector3d baseNormal = GeometryCalculations.GetFaceNormal(this.BaseFace);
             if(!baseNormal.IsValid) return;
 
             bool isStraight = true;
@@ -106,7 +106,7 @@ namespace lornenor.FeatureEngine
             int topFaceCount = this.AllFaces.Count - 1;
             for (int i = 1; i < this.AllFaces.Count; i++)
             {
-                Vector3d currentNormal = GeoemtryCalculations.GetFaceNormal(this.AllFaces[i]);
+                Vector3d currentNormal = GeometryCalculations.GetFaceNormal(this.AllFaces[i]);
                 // Faces without a valid normal are skipped and count as neither straight nor
                 // leaning.
                 if (!currentNormal.IsValid) continue;

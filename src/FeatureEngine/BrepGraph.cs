@@ -97,7 +97,7 @@ namespace lornenor.FeatureEngine
                     BrepEdge edge = brep.Edges[edgeIndex];
                     // A null edge or any non-concave result, including tangent or unknown, counts
                     // as convex.
-                    bool IsConcave = GeoemtryCalculations.IsConcave(edge, Logs, getLog);
+                    bool IsConcave = GeometryCalculations.IsConcave(edge, Logs, getLog);
                     if (!IsConcave)
                     {
                         node.ConvexEdgeIndices.Add(edgeIndex);

@@ -110,7 +110,7 @@ namespace lornenor.FeatureEngine
         /// </summary>
         private void FindBaseFaceByNormalAngleForStepPocket()
         {
-            Vector3d parentNormal = GeoemtryCalculations.GetFaceNormal(ParentFace);
+            Vector3d parentNormal = GeometryCalculations.GetFaceNormal(ParentFace);
             if (!parentNormal.IsValid) return;
 
             Brep bestFace = null;
@@ -120,7 +120,7 @@ namespace lornenor.FeatureEngine
             {
                 if (face == null || face.Faces.Count == 0) continue;
 
-                Vector3d faceNormal = GeoemtryCalculations.GetFaceNormal(face);
+                Vector3d faceNormal = GeometryCalculations.GetFaceNormal(face);
                 if (!faceNormal.IsValid) continue;
 
                 // Find the face whose normal is most aligned with the parent face normal
@@ -159,7 +159,7 @@ namespace lornenor.FeatureEngine
         {
             if (BaseFaces.Count == 0 || OtherFaces.Count == 0) return;
 
-            Vector3d baseNormal = GeoemtryCalculations.GetFaceNormal(BaseFaces[0]);
+            Vector3d baseNormal = GeometryCalculations.GetFaceNormal(BaseFaces[0]);
             if (!baseNormal.IsValid) return;
 
             // Check if all other faces are perpendicular to base (straight pocket)
@@ -169,7 +169,7 @@ namespace lornenor.FeatureEngine
             foreach (Brep face in OtherFaces)
             {
                 if (face == null || face.Faces.Count == 0) continue;
-                Vector3d faceNormal = GeoemtryCalculations.GetFaceNormal(face);
+                Vector3d faceNormal = GeometryCalculations.GetFaceNormal(face);
                 if (!faceNormal.IsValid) continue;
 
                 // This value is |cos| of the angle between normals, not an angle. 0.1 lets a wall

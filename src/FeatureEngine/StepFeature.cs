@@ -273,7 +273,7 @@ namespace lornenor.FeatureEngine
                 }
                 
                 // Calculate access vector as normal of the base face
-                Vector3d normal = GeoemtryCalculations.GetFaceNormal(baseFace);
+                Vector3d normal = GeometryCalculations.GetFaceNormal(baseFace);
                 // The tool approaches against the base normal, so the result depends on which way
                 // GetFaceNormal orients that normal.
                 FaceAccessVector accessVector = new FaceAccessVector 

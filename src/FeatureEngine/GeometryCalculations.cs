@@ -8,7 +8,7 @@ namespace lornenor.FeatureEngine
     /// <summary>
     /// Static geometry helpers shared by the feature engine and the generators.
     /// </summary>
-    public static class GeoemtryCalculations
+    public static class GeometryCalculations
     {
         // ================= edge concavity ====================
         public static bool IsConcave(BrepEdge edge, List<string> Logs, bool getLog = false)
