@@ -117,10 +117,8 @@ namespace lornenor.FeatureEngine
             }
 
             // Step 2: For each brep in the step feature, compare connectivity degree to base candidacy
-            List<int> baseCandidateFaceIndices = new List<int>();
+            List<int> baseCandidatePositions = new List<int>();
             
-            // baseCandidateFaceIndices holds positions in AllFaces/FaceIndices, not model face
-            // indices.
             if (BaseFaceCandidateIndices.Count > 0)
             {
                 // Find all faces that are listed in BaseFaceCandidateIndices
@@ -129,13 +127,13 @@ namespace lornenor.FeatureEngine
                     int faceIndex = FaceIndices[i];
                     if (BaseFaceCandidateIndices.Contains(faceIndex))
                     {
-                        baseCandidateFaceIndices.Add(i);
+                        baseCandidatePositions.Add(i);
                     }
                 }
             }
             
             // If no candidates were found, fall back on the face count of the step
-            if (baseCandidateFaceIndices.Count == 0)
+            if (baseCandidatePositions.Count == 0)
             {
                 // With no candidates, a 3-face step takes its largest face and a step with 4 or
                 // more faces takes every face tied for the most connections. Steps of 1 or 2 faces
@@ -156,7 +154,7 @@ namespace lornenor.FeatureEngine
                     }
                     if (maxAreaIndex >= 0)
                     {
-                        baseCandidateFaceIndices.Add(maxAreaIndex);
+                        baseCandidatePositions.Add(maxAreaIndex);
                     }
                 }
                 else if (AllFaces.Count >= 4)
@@ -179,7 +177,7 @@ namespace lornenor.FeatureEngine
                             int faceIndex = FaceIndices[i];
                             if (FaceConnectionCounts.TryGetValue(faceIndex, out int count) && count == maxCount)
                             {
-                                baseCandidateFaceIndices.Add(i);
+                                baseCandidatePositions.Add(i);
                             }
                         }
                     }
@@ -199,23 +197,23 @@ namespace lornenor.FeatureEngine
                         }
                         if (maxAreaIndex >= 0)
                         {
-                            baseCandidateFaceIndices.Add(maxAreaIndex);
+                            baseCandidatePositions.Add(maxAreaIndex);
                         }
                     }
                 }
             }
             
             // Step 3: Only faces that are BOTH candidates AND have maximum connectivity are legitimate bases
-            List<int> finalBaseFaceIndices = new List<int>();
+            List<int> finalBasePositions = new List<int>();
             
             // Narrows the candidates to those tied for the highest connection count. Candidates
             // missing from FaceConnectionCounts are dropped, and if none of them appear there the
             // result is empty.
-            if (baseCandidateFaceIndices.Count > 0 && FaceConnectionCounts.Count > 0)
+            if (baseCandidatePositions.Count > 0 && FaceConnectionCounts.Count > 0)
             {
                 // Get connection counts for only the candidate faces
                 int candidateMaxConnection = 0;
-                foreach (int candidateIndex in baseCandidateFaceIndices)
+                foreach (int candidateIndex in baseCandidatePositions)
                 {
                     int candidateFaceIndex = FaceIndices[candidateIndex];
                     if (FaceConnectionCounts.TryGetValue(candidateFaceIndex, out int count))
@@ -228,19 +226,19 @@ namespace lornenor.FeatureEngine
                 }
                 
                 // Find all base candidate faces that have this maximum connection count
-                foreach (int candidateIndex in baseCandidateFaceIndices)
+                foreach (int candidateIndex in baseCandidatePositions)
                 {
                     int candidateFaceIndex = FaceIndices[candidateIndex];
                     if (FaceConnectionCounts.TryGetValue(candidateFaceIndex, out int count) && count == candidateMaxConnection)
                     {
-                        finalBaseFaceIndices.Add(candidateIndex);
+                        finalBasePositions.Add(candidateIndex);
                     }
                 }
             }
             else
             {
                 // No connection counts available, use candidates as is
-                finalBaseFaceIndices = baseCandidateFaceIndices;
+                finalBasePositions = baseCandidatePositions;
             }
             
             // Clear existing collections before rebuilding
@@ -249,7 +247,7 @@ namespace lornenor.FeatureEngine
             BaseAccessVectors.Clear();
             
             // Create base-wall mappings for each final base face
-            foreach (int baseIndex in finalBaseFaceIndices)
+            foreach (int baseIndex in finalBasePositions)
             {
                 Brep baseFace = AllFaces[baseIndex];
                 int baseFaceIndex = FaceIndices[baseIndex];
@@ -287,11 +285,11 @@ namespace lornenor.FeatureEngine
                 BaseAccessVectors[baseFaceIndex] = accessVector;
             }
             
-            if (finalBaseFaceIndices.Count > 0)
+            if (finalBasePositions.Count > 0)
             {
                 // The first tied base in FaceIndices order becomes the primary one, and Index is
                 // overwritten with its model face index.
-                int primaryBaseIndex = finalBaseFaceIndices[0];
+                int primaryBaseIndex = finalBasePositions[0];
                 
                 BaseFace = AllFaces[primaryBaseIndex];
                 if (primaryBaseIndex >= 0 && primaryBaseIndex < FaceIndices.Count)
