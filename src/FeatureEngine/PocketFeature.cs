@@ -172,10 +172,10 @@ namespace lornenor.FeatureEngine
                 Vector3d faceNormal = GeometryCalculations.GetFaceNormal(face);
                 if (!faceNormal.IsValid) continue;
 
-                // This value is |cos| of the angle between normals, not an angle. 0.1 lets a wall
-                // lean about 5.7° away from perpendicular to the floor (acos 0.1 ≈ 84.3°).
-                double angle = Math.Abs(Vector3d.Multiply(baseNormal, faceNormal));
-                if (angle > tolerance) // Not perpendicular
+                // 0.1 lets a wall lean about 5.7° away from perpendicular to the floor
+                // (acos 0.1 ≈ 84.3°).
+                double dotProduct = Math.Abs(Vector3d.Multiply(baseNormal, faceNormal));
+                if (dotProduct > tolerance) // Not perpendicular
                 {
                     isStraight = false;
                     break;
@@ -203,11 +203,11 @@ namespace lornenor.FeatureEngine
                 return;
             }
 
-            // Calculate area difference ratio
-            double areaDifference = Math.Min(baseFaceOuterLoopArea, pocketEdgeLoopArea) / Math.Max(baseFaceOuterLoopArea, pocketEdgeLoopArea);
+            // Calculate area ratio
+            double areaRatio = Math.Min(baseFaceOuterLoopArea, pocketEdgeLoopArea) / Math.Max(baseFaceOuterLoopArea, pocketEdgeLoopArea);
             double areaTolerance = 0.05; // 5% tolerance
 
-            if (areaDifference >= 1.0 - areaTolerance)
+            if (areaRatio >= 1.0 - areaTolerance)
             {
                 // Areas are similar - inclined pocket
                 PocketType = PocketType.inclined;
