@@ -101,9 +101,9 @@ namespace lornenor.FeatureEngine
             bool isTapered = false;
             bool isInverted = false;
 
-            // AllFaces[0] is treated as the base face, so every face from index 1 on is a wall or
-            // top face.
-            int topFaceCount = this.AllFaces.Count - 1;
+            // AllFaces[0] is treated as the base face, so every face from index 1 on is a wall
+            // face.
+            int wallFaceCount = this.AllFaces.Count - 1;
             for (int i = 1; i < this.AllFaces.Count; i++)
             {
                 Vector3d currentNormal = GeometryCalculations.GetFaceNormal(this.AllFaces[i]);
@@ -152,14 +152,14 @@ namespace lornenor.FeatureEngine
 
             // A single contour face is checked for a cylinder; only its first face's surface is
             // tested.
-            if(topFaceCount == 1)
+            if(wallFaceCount == 1)
             {
-                Brep curvedTopFace = this.AllFaces[1]; // Index 1 is the first contour face
+                Brep wallFace = this.AllFaces[1]; // Index 1 is the first contour face
                 bool isCylindrical = false;
 
-                if (curvedTopFace != null && curvedTopFace.Faces.Count > 0)
+                if (wallFace != null && wallFace.Faces.Count > 0)
                 {
-                    var surface = curvedTopFace.Surfaces[curvedTopFace.Faces[0].SurfaceIndex];
+                    var surface = wallFace.Surfaces[wallFace.Faces[0].SurfaceIndex];
                     if (surface != null && surface.TryGetCylinder(out Cylinder cylinder))
                     {
                         isCylindrical = true;
@@ -168,20 +168,20 @@ namespace lornenor.FeatureEngine
 
                 this.BossShape = isCylindrical ? BossShape.Circular : BossShape.Other;
             }
-            else if(topFaceCount == 2)
+            else if(wallFaceCount == 2)
             {
                 this.BossShape = BossShape.Other;
             }
-            else if(topFaceCount >2)
+            else if(wallFaceCount >2)
             {
                 // Box only needs every contour face to be planar, so a planar-walled prism with
                 // any number of sides also counts.
                 bool isBox = true;
                 for (int i = 1; i < AllFaces.Count; i++)
                 {
-                    Brep topFace = this.AllFaces[i];
+                    Brep wallFace = this.AllFaces[i];
 
-                    if (topFace == null || topFace.Faces.Count == 0 || !topFace.Faces[0].IsPlanar())
+                    if (wallFace == null || wallFace.Faces.Count == 0 || !wallFace.Faces[0].IsPlanar())
                     {
                         isBox = false;
                         break;
