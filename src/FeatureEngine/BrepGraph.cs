@@ -38,8 +38,7 @@ namespace lornenor.FeatureEngine
             bool getLog = false;
             foreach (var face in brep.Faces)
             {
-                bool IsPlanar = face.IsPlanar();
-                FaceNode node = new FaceNode { FaceIndex = face.FaceIndex, IsPlanar = IsPlanar };
+                FaceNode node = new FaceNode { FaceIndex = face.FaceIndex, IsPlanar = face.IsPlanar() };
 
                 // Compute can return null for degenerate faces; Area then stays 0 and the node
                 // sorts last in GetNodesByAreaDescending.
