@@ -243,7 +243,7 @@ namespace lornenor.FeatureEngine
         {
             RhinoApp.WriteLine("Classifying Hole Shape from more than one edge");
 
-            bool isCircular0 = edge0.TryGetCircle(out Circle circ0);
+            bool isCircular0 = edge0.TryGetCircle(out Circle circle0);
             bool isCircular1 = edge1.TryGetCircle(out Circle circle1);
             // Both edges must be circles to return Circular here, but one elliptical edge is
             // enough for Circular below.
@@ -252,8 +252,8 @@ namespace lornenor.FeatureEngine
                 return HoleShape.Circular;
             }
 
-            bool isEllipse0 = edge0.TryGetEllipse(out Ellipse elipse0);
-            bool isEllipse1 = edge1.TryGetEllipse(out Ellipse elipse1);
+            bool isEllipse0 = edge0.TryGetEllipse(out Ellipse ellipse0);
+            bool isEllipse1 = edge1.TryGetEllipse(out Ellipse ellipse1);
             if (isEllipse0 || isEllipse1)
             {
                 return HoleShape.Circular;
