@@ -283,7 +283,7 @@ namespace lornenor.FeatureEngine
                 {
                     Log($"Found {wallFaces.Count} wall faces connected to Face {faceNode.FaceIndex} via outer loop edges");
 
-                    // Use the new CreatePocket constructor specially for reverse pockets
+                    // Use the CreatePocket overload made for reverse pockets
                     PocketFeature pocket = CreatePocket(faceNode, wallFaces);
                     pocket.DetermineProperties();
 
@@ -641,14 +641,14 @@ namespace lornenor.FeatureEngine
             foreach (var innerLoop in faceNode.InnerLoopEdgeIndices)
             {
                 // Find faces connected to this inner loop
-                List<FaceNode> wallFacesOfModule = GetWallFacesFromEdges(faceNode, innerLoop, faceNode.FaceIndex, 0);
+                List<FaceNode> wallFaces = GetWallFacesFromEdges(faceNode, innerLoop, faceNode.FaceIndex, 0);
 
                 // We need to know which are walls and assign face that is parent or child
                 // Identify base faces - loop edges with at least one corrsponding concave inner wall face
                 List<FaceNode> baseFaces = new();
                 List<FaceNode> nonBaseFaces = new();
 
-                FindBaseFaces(wallFacesOfModule,faceNode.FaceIndex, innerLoop, ref baseFaces, ref nonBaseFaces);
+                FindBaseFaces(wallFaces,faceNode.FaceIndex, innerLoop, ref baseFaces, ref nonBaseFaces);
 
                 if (baseFaces.Count > 0)
                 {
@@ -664,21 +664,21 @@ namespace lornenor.FeatureEngine
                                 if (innerWallFaces.Count > 0)
                                 {
                                     Log($"Found {innerWallFaces.Count} inner wall faces from base face {baseFace.FaceIndex}");
-                                    wallFacesOfModule.AddRange(innerWallFaces);
+                                    wallFaces.AddRange(innerWallFaces);
                                 }
                             }
                         }
 
                         Log("-------------------------");
-                        Log($"Inner loop creates a Pocket with {baseFaces.Count} base face(s) and {wallFacesOfModule.Count} wall face(s)");
+                        Log($"Inner loop creates a Pocket with {baseFaces.Count} base face(s) and {wallFaces.Count} wall face(s)");
 
                         // Debug: Log base face details including their inner loop counts
                         Log($"Base Faces: {string.Join(", ", baseFaces.Select(f => f.FaceIndex))}");
 
-                        Log($"Wall Faces: {string.Join(", ", wallFacesOfModule.Select(f => f.FaceIndex))}");
+                        Log($"Wall Faces: {string.Join(", ", wallFaces.Select(f => f.FaceIndex))}");
                         Log("-------------------------");
 
-                        PocketFeature pocket = CreatePocket(faceNode, baseFaces, innerLoop, wallFacesOfModule);
+                        PocketFeature pocket = CreatePocket(faceNode, baseFaces, innerLoop, wallFaces);
                         pocket.DetermineProperties();
                         _extractedFeatures.Add(pocket);
                     }
@@ -698,14 +698,14 @@ namespace lornenor.FeatureEngine
                 else if (nonBaseFaces.Count == 0)
                 {
                     // No base faces and no non-base faces - this is a step feature (walls form a closed loop)
-                    if (!wallFacesOfModule.Any(face => face.IsAssigned))
+                    if (!wallFaces.Any(face => face.IsAssigned))
                     {
                         Log("-------------------------");
-                        Log($"Inner loop creates a Step Pocket (no base, walls closed) with {wallFacesOfModule.Count} wall face(s)");
-                        Log($"Wall Faces: {string.Join(", ", wallFacesOfModule.Select(f => f.FaceIndex))}");
+                        Log($"Inner loop creates a Step Pocket (no base, walls closed) with {wallFaces.Count} wall face(s)");
+                        Log($"Wall Faces: {string.Join(", ", wallFaces.Select(f => f.FaceIndex))}");
                         Log("-------------------------");
 
-                        PocketFeature pocket = CreatePocket(faceNode, baseFaces, innerLoop, wallFacesOfModule);
+                        PocketFeature pocket = CreatePocket(faceNode, baseFaces, innerLoop, wallFaces);
                         pocket.PocketType = PocketType.step;  // Explicitly mark as step
                         pocket.DetermineProperties();
                         _extractedFeatures.Add(pocket);
@@ -714,15 +714,15 @@ namespace lornenor.FeatureEngine
                 else
                 {
                     // Inner loops are connected to other features - this is a hole
-                    if (!wallFacesOfModule.Any(face => face.IsAssigned))
+                    if (!wallFaces.Any(face => face.IsAssigned))
                     {
                         Log("-------------------------");
                         Log($"Inner loop creates a Hole (walls connect to {nonBaseFaces.Count} other surface(s))");
                         Log($"NonBase Faces: {string.Join(", ", nonBaseFaces.Select(f => f.FaceIndex))}");
-                        Log($"Wall Faces: {string.Join(", ", wallFacesOfModule.Select(f => f.FaceIndex))}");
+                        Log($"Wall Faces: {string.Join(", ", wallFaces.Select(f => f.FaceIndex))}");
                         Log("-------------------------");
 
-                        HoleFeature hole = CreateHole(faceNode, wallFacesOfModule, innerLoop);
+                        HoleFeature hole = CreateHole(faceNode, wallFaces, innerLoop);
                         hole.DetermineProperties();
                         _extractedFeatures.Add(hole);
                     }
@@ -732,7 +732,7 @@ namespace lornenor.FeatureEngine
         }
 
         /// <summary>
-        /// Not called from the code shown; builds one boss per face from all inner loops with no
+        /// Not called; builds one boss per face from all inner loops with no
         /// top faces.
         /// </summary>
         private void SearchForBoss(FaceNode faceNode)
@@ -743,10 +743,10 @@ namespace lornenor.FeatureEngine
 
             foreach (var innerLoop in faceNode.InnerLoopEdgeIndices)
             {
-                List<FaceNode> wallFacesOfModule = GetWallFacesFromEdges(faceNode, innerLoop, faceNode.FaceIndex, 1);
-                if (wallFacesOfModule.Count > 0)
+                List<FaceNode> loopWallFaces = GetWallFacesFromEdges(faceNode, innerLoop, faceNode.FaceIndex, 1);
+                if (loopWallFaces.Count > 0)
                 {
-                    allWallFaces.AddRange(wallFacesOfModule);
+                    allWallFaces.AddRange(loopWallFaces);
                     allConvexEdges.AddRange(innerLoop);
                 }
             }
@@ -1173,7 +1173,7 @@ namespace lornenor.FeatureEngine
 
             // Mark face as assigned
             faceNode.IsAssigned = true;
-            // Recording FeatureContour here lets FindBaseFaces treat this face as a non-base face
+            // Recording FaceContour here lets FindBaseFaces treat this face as a non-base face
             // later.
             faceNode.FeatureType = contour.FeatureType;
 
@@ -1323,8 +1323,8 @@ namespace lornenor.FeatureEngine
                 // Indices outside the brep's edge range are dropped without a log.
                 if (edgeIdx >= 0 && edgeIdx < _inputBrep.Edges.Count)
                 {
-                    Curve nurbsCurve = _inputBrep.Edges[edgeIdx].DuplicateCurve();
-                    if (nurbsCurve != null) curves.Add(nurbsCurve);
+                    Curve edgeCurve = _inputBrep.Edges[edgeIdx].DuplicateCurve();
+                    if (edgeCurve != null) curves.Add(edgeCurve);
                 }
             }
 
@@ -1343,7 +1343,7 @@ namespace lornenor.FeatureEngine
         /// </summary>
         private PocketFeature CreatePocket(FaceNode baseFace, List<FaceNode> wallFaces)
         {
-            // Special constructor for reverse pockets - it is pocket only
+            // Overload for reverse pockets - it is pocket only
             Log($"Creating Reverse Pocket feature without knowing contour face with 1 base face and {wallFaces.Count} wall faces");
 
             baseFace.IsAssigned = true;
@@ -1444,7 +1444,7 @@ namespace lornenor.FeatureEngine
             // Find base face candidates: step faces connected to faces that don't belong to the step
             // Collect these from all edges of the step faces
             HashSet<int> baseFaceCandidateIndices = new HashSet<int>();
-            List<int> wallAdjacentFaceIndices = new List<int>();
+            List<int> adjacentFeatureFaceIndices = new List<int>();
             Dictionary<int, int> faceConnectionCounts = new Dictionary<int, int>();
             HashSet<int> allAdjacentFaces = new HashSet<int>();
 
@@ -1483,9 +1483,9 @@ namespace lornenor.FeatureEngine
                                     // This face has become a feature, so it's a base face candidate for this step
                                     baseFaceCandidateIndices.Add(stepFace.FaceIndex);
 
-                                    if (!wallAdjacentFaceIndices.Contains(adjFaceIdx))
+                                    if (!adjacentFeatureFaceIndices.Contains(adjFaceIdx))
                                     {
-                                        wallAdjacentFaceIndices.Add(adjFaceIdx);
+                                        adjacentFeatureFaceIndices.Add(adjFaceIdx);
                                     }
                                 }
                             }
@@ -1509,7 +1509,7 @@ namespace lornenor.FeatureEngine
                 FullBrep = _inputBrep.DuplicateBrep(),
                 WallAdjacentFaceIndices = allAdjacentFaces.ToList(),
                 BoundingBox = BoundingBox.Empty,
-                ConnectedGeometryIndices = wallAdjacentFaceIndices,
+                ConnectedGeometryIndices = adjacentFeatureFaceIndices,
                 BaseFaceCandidateIndices = baseFaceCandidateIndices,
                 FaceConnectionCounts = faceConnectionCounts
             };
