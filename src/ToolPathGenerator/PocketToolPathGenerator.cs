@@ -490,16 +490,16 @@ namespace lornenor.ToolPathGenerator
                 // back down by its depth; the last layer always lands at zero offset, the base
                 // face itself.
                 var layerVector = pocketDepthVector + (-pocketAxis * currentDepth);
-                var loweredLayers = new List<Curve>();
+                var loweredCurves = new List<Curve>();
 
                 foreach (var isoCurve in isoCurves)
                 {
                     var loweredCurve = isoCurve.DuplicateCurve();
                     loweredCurve.Translate(layerVector);
-                    loweredLayers.Add(loweredCurve);
+                    loweredCurves.Add(loweredCurve);
                 }
 
-                layers.Add(loweredLayers);
+                layers.Add(loweredCurves);
             }
 
             return layers;
@@ -508,7 +508,7 @@ namespace lornenor.ToolPathGenerator
         /// <summary>
         /// 等高線（ISO）をオフセットベースで生成する
         /// </summary>
-        private List<Curve> GenerateIsoCurvesByOffseting(
+        private List<Curve> GenerateIsoCurvesByOffsetting(
             BrepFace baseFace,
             Curve     offsetOuterBoundary,
             List<Curve> offsetInnerBoundaries,
@@ -614,7 +614,7 @@ namespace lornenor.ToolPathGenerator
 
             // オフセットベースの等高線生成を優先。失敗時のみ従来法へフォールバック。
             bool offsetBased = false;
-            var isoFromOffsets = GenerateIsoCurvesByOffseting(
+            var isoFromOffsets = GenerateIsoCurvesByOffsetting(
                 baseFace,
                 offsetOuterBoundary,
                 offsetInnerBoundaries,
