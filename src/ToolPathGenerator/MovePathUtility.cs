@@ -334,13 +334,13 @@ namespace lornenor.ToolPathGenerator
         private static List<Plane> SmoothSegmentDirect(Plane lastPlane, Plane thisPlane, bool removeStartPoint)
         {
             Point3d possiblePosition = lastPlane.ClosestPoint(thisPlane.Origin);
-            Plane posiblePlane = new Plane(possiblePosition, lastPlane.XAxis, lastPlane.YAxis);
+            Plane possiblePlane = new Plane(possiblePosition, lastPlane.XAxis, lastPlane.YAxis);
             Plane thisPlaneAdjusted = new Plane(possiblePosition, thisPlane.XAxis, thisPlane.YAxis);
             if (removeStartPoint)
             {
                 return new List<Plane>
             {
-                posiblePlane,
+                possiblePlane,
                 thisPlaneAdjusted
             };
             }
@@ -349,7 +349,7 @@ namespace lornenor.ToolPathGenerator
                 return new List<Plane>
             {
                 lastPlane,
-                posiblePlane,
+                possiblePlane,
                 thisPlaneAdjusted
             };
             }
