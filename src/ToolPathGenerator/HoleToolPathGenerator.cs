@@ -196,14 +196,14 @@ namespace lornenor.ToolPathGenerator
 
             // Always the first end mill in tool order; no size matching is done.
             var tool = endMillTools[0];
-            var rawRadius = tool.Physical.Diameter / 2.0;
+            var toolRadius = tool.Physical.Diameter / 2.0;
 
             toolIDUsed = tool.ToolId; // Use the ID of the end mill
 
             // Inward offset by the tool radius keeps the cutter edge on the hole wall, e.g. a 10
             // mm mill runs 5 mm inside the outline.
-            Curve offsetStart = startCurve != null ? startCurve.OffsetHoleCurveInward(rawRadius) : null;
-            Curve offsetEnd = endCurve != null ? endCurve.OffsetHoleCurveInward(rawRadius) : null;
+            Curve offsetStart = startCurve != null ? startCurve.OffsetHoleCurveInward(toolRadius) : null;
+            Curve offsetEnd = endCurve != null ? endCurve.OffsetHoleCurveInward(toolRadius) : null;
 
             if (offsetStart != null)
             {
@@ -264,7 +264,7 @@ namespace lornenor.ToolPathGenerator
                 holeFeature.HoleStartCurve,
                 holeFeature.HoleEndCurve,
                 0, drillTool.Defaults.MarginHeight,
-                out Vector3d common, out double depth))
+                out Vector3d holeAxis, out double depth))
             {
                 return;
             }
@@ -300,7 +300,7 @@ namespace lornenor.ToolPathGenerator
                 // zero-length final move.
                 if (t >= depth) break;
 
-                Point3d p = startPointCenter + (common * t);
+                Point3d p = startPointCenter + (holeAxis * t);
                 Curve segment = new LineCurve(lastPoint, p);
                 toolPathCurve.Add(segment);
                 toolPathModels.Add(new ToolPathCurveModel(segment, ToolPathType.LineCut, drillTool.ToolId)); // Add to path models
@@ -310,7 +310,7 @@ namespace lornenor.ToolPathGenerator
                 {
                     // Backs out along the axis after each peck; the next peck starts from the
                     // bottom point p, not the retract point.
-                    Point3d retractPoint = p + (-common * drillTool.Defaults.RetractRate);
+                    Point3d retractPoint = p + (-holeAxis * drillTool.Defaults.RetractRate);
                     Curve retract = new LineCurve(p, retractPoint);
                     toolPathCurve.Add(retract);
                     toolPathModels.Add(new ToolPathCurveModel(retract, ToolPathType.LineCut, drillTool.ToolId));
@@ -319,7 +319,7 @@ namespace lornenor.ToolPathGenerator
                 lastPoint = p;
             }
             // Final segment to reach full depth
-            Point3d finalPoint = startPointCenter + (common * depth);
+            Point3d finalPoint = startPointCenter + (holeAxis * depth);
             Curve lastSegment = new LineCurve(lastPoint, finalPoint);
             toolPathCurve.Add(lastSegment);
             toolPathModels.Add(new ToolPathCurveModel(lastSegment, ToolPathType.LineCut, drillTool.ToolId)); // Add to path models
@@ -357,7 +357,7 @@ namespace lornenor.ToolPathGenerator
                 holeFeature.HoleEndCurve, 
                 0, 
                 endMillTool.Defaults.MarginHeight, 
-                out Vector3d common, out double depth))
+                out Vector3d holeAxis, out double depth))
             {
                 AddFallbackCurves(offsetStart, offsetEnd);
                 return;
@@ -386,7 +386,7 @@ namespace lornenor.ToolPathGenerator
                 if (t >= depth) break;
 
                 Curve translated = offsetStart.DuplicateCurve();
-                translated.Translate(common * t);
+                translated.Translate(holeAxis * t);
                 toolPathCurve.Add(translated);
                 toolPathModels.Add(new ToolPathCurveModel(translated, ToolPathType.LineCut, endMillTool.ToolId)); // Add to path models
 
@@ -395,7 +395,7 @@ namespace lornenor.ToolPathGenerator
                 {
                     // Retract starts at the layer curve's end point, so it depends on the offset
                     // curve's direction.
-                    Point3d retractPoint = translated.PointAtEnd + (-common * endMillTool.Defaults.RetractRate);
+                    Point3d retractPoint = translated.PointAtEnd + (-holeAxis * endMillTool.Defaults.RetractRate);
                     Curve retract = new LineCurve(translated.PointAtEnd, retractPoint);
                     toolPathCurve.Add(retract);
                     toolPathModels.Add(new ToolPathCurveModel(retract, ToolPathType.LineCut, endMillTool.ToolId)); // Add retract to path models
@@ -404,7 +404,7 @@ namespace lornenor.ToolPathGenerator
 
             // Final segment to reach full depth
             Curve finalCurve = offsetStart.DuplicateCurve();
-            finalCurve.Translate(common * depth);
+            finalCurve.Translate(holeAxis * depth);
             toolPathCurve.Add(finalCurve);
             toolPathModels.Add(new ToolPathCurveModel(finalCurve, ToolPathType.LineCut, endMillTool.ToolId)); // Add final curve to path models
         }
@@ -421,16 +421,16 @@ namespace lornenor.ToolPathGenerator
                 holeFeature.HoleStartCurve,
                 holeFeature.HoleEndCurve,
                 0, 0, 
-                out Vector3d common, out double depth))
+                out Vector3d holeAxis, out double depth))
             {
                 return;
             }
 
             // Flip Z-axis to ensure approach from top for milling tools
-            common = -common;
+            holeAxis = -holeAxis;
 
             ToolPathUtility.GeneratePlanesFromToolPathModels(toolPathModels, planeList, toolPathPlaneModels, 
-                common, PlaneInterval);
+                holeAxis, PlaneInterval);
         }
     }
 }
