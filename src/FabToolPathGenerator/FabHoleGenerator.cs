@@ -69,11 +69,11 @@ namespace lornenor.FabToolPathGenerator
             }
 
             // compute hole depth and axis
-            Vector3d faceNormal;
+            Vector3d holeAxis;
             double holeDepth;
             // The end curve may be null; the thickness is passed in for the depth.
             bool hasAxis = HoleUtility.ComputeHoleAxis(startCurve, endCurve, thickness, 0,
-                out faceNormal, out holeDepth);
+                out holeAxis, out holeDepth);
 
             if (!hasAxis)
             {
@@ -83,8 +83,7 @@ namespace lornenor.FabToolPathGenerator
 
             // The machining direction is the computed hole axis, from the start curve to the end
             // curve. This cb is not used; CreateDrillOp recomputes it.
-            Vector3d normal = faceNormal;
-            var cb = CoordinateTransform.NormalToCB(normal);
+            var cb = CoordinateTransform.NormalToCB(holeAxis);
 
             // === Path A: Drill operation ===
             ToolDefinition matchingDrill = HoleUtility.FindMatchingDrill(startCurve, drillTools, out Point3d holeCenter);
@@ -94,12 +93,12 @@ namespace lornenor.FabToolPathGenerator
             {
                 // A matching drill takes priority over routing, and only one operation is made per
                 // hole.
-                DrillOp drillOp = CreateDrillOp(holeCenter, holeDepth, normal, matchingDrill);
+                DrillOp drillOp = CreateDrillOp(holeCenter, holeDepth, holeAxis, matchingDrill);
                 ops.Add(drillOp);
             }
             else if (endMillTools.Count > 0)
             {
-                RouteOp routeOp = CreateRouteOp(startCurve, holeDepth, normal, endMillTools[0]);
+                RouteOp routeOp = CreateRouteOp(startCurve, holeDepth, holeAxis, endMillTools[0]);
                 if (routeOp != null) ops.Add(routeOp);
             }
             else
