@@ -142,7 +142,7 @@ namespace lornenor.ToolPathGenerator
         /// </summary>
         /// <param name="feature">Face contour feature to match</param>
         /// <param name="tools">Available tools for matching</param>
-        /// <returns>EndmillToolType or SawToolType</returns>
+        /// <returns>ToolType.Endmill or ToolType.Saw</returns>
         public static lornenor.DataModels.ToolType MatchTool(FaceContourFeature feature, List<lornenor.ToolDataModels.ToolDefinition> tools)
         {
             // A null feature or tool list defaults to Endmill instead of throwing.
@@ -228,15 +228,13 @@ namespace lornenor.ToolPathGenerator
 
             // Usable cutting depth is the radial band between arbor and rim; for example a 300
             // blade on a 30 arbor gives (300 - 30) / 2 = 135.
-            var diameter = (sawTool.Physical.Diameter - sawTool.Physical.ArborDiameter) / 2;
+            var cuttingDepth = (sawTool.Physical.Diameter - sawTool.Physical.ArborDiameter) / 2;
 
-            if(diameter <= 0)
+            if(cuttingDepth <= 0)
             {
                 errorMessages.Add("Blade Thikness and Arbor Thickness have errors");
                 return;
             }
-
-            double height = diameter;
 
             var face1 = targetLines[0];
             var face2 = targetLines[1];
@@ -261,15 +259,15 @@ namespace lornenor.ToolPathGenerator
             double heightDistance = heightDir.Length;
             // The face height must be strictly less than the cutting depth, so a face exactly as
             // tall as the usable band is still rejected with an error and produces no path.
-            if ((height <= heightDistance))
+            if (cuttingDepth <= heightDistance)
             {
-                errorMessages.Add($@"カットする部材の面はカット出来る範囲より大きいです。カット範囲 {height}, 面の高さ {heightDistance}");
+                errorMessages.Add($@"カットする部材の面はカット出来る範囲より大きいです。カット範囲 {cuttingDepth}, 面の高さ {heightDistance}");
                 return;
             }
 
             heightDir.Unitize();
 
-            double archOffset = -sawTool.Physical.ArborThickness;
+            double arborOffset = -sawTool.Physical.ArborThickness;
             var radius = sawTool.Physical.Diameter / 2;
 
             Vector3d offsetDir = normal;
@@ -277,7 +275,7 @@ namespace lornenor.ToolPathGenerator
 
             // The offset runs along the face normal scaled by the negated arbor thickness, so it
             // pushes the passes against the normal.
-            Transform archTrans = Transform.Translation(offsetDir * archOffset);
+            Transform arborTrans = Transform.Translation(offsetDir * arborOffset);
             // Each pass is shifted back by the blade radius along heightDir, so the blade centre
             // sits one radius behind the line the rim should reach.
             Transform radTrans = Transform.Translation(-heightDir * radius);
@@ -292,7 +290,7 @@ namespace lornenor.ToolPathGenerator
                 // every pass starts from the same base line.
                 Line transformed = sawLine;
                 transformed.Transform(trans);
-                transformed.Transform(archTrans);
+                transformed.Transform(arborTrans);
                 transformed.Transform(radTrans);
 
                 // Alternate direction back-and-forth
@@ -533,9 +531,8 @@ namespace lornenor.ToolPathGenerator
             if (!normal.IsValid || normal.IsZero)
                 return false;
 
-            Point3d offsetPoint = center;
             originalBrep.ClosestPoint(
-                offsetPoint,
+                center,
                 out Point3d closestBrepPoint,
                 out ComponentIndex _,
                 out double _,
