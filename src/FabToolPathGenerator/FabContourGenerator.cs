@@ -154,17 +154,17 @@ namespace lornenor.FabToolPathGenerator
                 var cutLine = cutLines[i];
 
                 // Get the cut direction from the cut line
-                Vector3d Direction = cutLine.Direction; Direction.Unitize();
+                Vector3d direction = cutLine.Direction; direction.Unitize();
 
                 // compute C angle from the cut line
-                double cAngle = Math.Atan2(-Direction.Y, Direction.X) * 180.0 / Math.PI + 180;
+                double cAngle = Math.Atan2(-direction.Y, direction.X) * 180.0 / Math.PI + 180;
                 // Keeps C in [0, 360). Example: direction (1,0) gives 0 + 180 = 180; direction
                 // (-1,0) gives 180 + 180 = 360, which wraps to 0.
                 if (cAngle >= 360) cAngle -= 360;
 
                 // compute start position
-                double qx = cutLine.From.X - Direction.X * overrun;
-                double qy = cutLine.From.Y - Direction.Y * overrun;
+                double qx = cutLine.From.X - direction.X * overrun;
+                double qy = cutLine.From.Y - direction.Y * overrun;
                 double qz = -209.0;
 
                 // The tool is cloned so each operation owns its own copy.
@@ -173,7 +173,7 @@ namespace lornenor.FabToolPathGenerator
                     OperationId = $"contour_saw_{feature.Index}_{i}",
                     Tool = (ToolDefinition)sawTool.Clone(),
                     CutLine = cutLine,
-                    CutDirection = Direction,
+                    CutDirection = direction,
                     Overrun = overrun,
                     TravelDistance = travelDistance,
                     NumPasses = 2,
