@@ -387,11 +387,11 @@ namespace lornenor.ToolPathGenerator
         public string ToolID { get; set; }
 
         public ToolPathPlaneModel(
-            Plane pathCurve,
+            Plane pathPlane,
             ToolPathType toolPathType,
             string toolID)
         {
-            ToolPathPlane = pathCurve;
+            ToolPathPlane = pathPlane;
             this.ToolPathType = toolPathType;
             this.ToolID = toolID;
         }
