@@ -256,25 +256,25 @@ namespace lornenor.ToolPathGenerator
             // single flat set.
             if (isEndmill && stepDown > 0 && originalBrep != null)
             {
-                // bottomPoint is where the face normal leaves the original solid's bounding box,
-                // the stock surface above the face. topPoint is the face centroid, with the
+                // stockPoint is where the face normal leaves the original solid's bounding box,
+                // the stock surface above the face. faceCenter is the face centroid, with the
                 // parameter midpoint as the fallback.
                 Plane postCNCPlane = MovePathUtility.SearchHomePositionForFace(baseFace, originalBrep, 0);
-                Point3d bottomPoint = postCNCPlane.Origin;
-                AreaMassProperties? wallAMP = AreaMassProperties.Compute(baseFace);
-                Point3d topPoint = wallAMP?.Centroid ?? baseFace.PointAt(
+                Point3d stockPoint = postCNCPlane.Origin;
+                AreaMassProperties? faceAmp = AreaMassProperties.Compute(baseFace);
+                Point3d faceCenter = faceAmp?.Centroid ?? baseFace.PointAt(
                     baseFace.Domain(0).Mid, baseFace.Domain(1).Mid);
 
-                Vector3d heightVec = topPoint - bottomPoint;
+                Vector3d heightVec = faceCenter - stockPoint;
                 double totalHeight = heightVec.Length;
 
                 if (totalHeight > 0.001)
                 {
                     heightVec.Unitize();
                     // moveVec first lifts the curves from the face to the stock surface. heightVec *
-                    // existingHeight then lowers them again. Pass 0 is therefore on the stock
+                    // passDepth then lowers them again. Pass 0 is therefore on the stock
                     // surface and later passes go down, ending at the face level.
-                    Vector3d moveVec = bottomPoint - topPoint;
+                    Vector3d moveVec = stockPoint - faceCenter;
                     // For example, a 12 mm height at a 5 mm step gives 3. The loop then runs 0..3,
                     // so there are 4 passes at heights 0, 5, 10 and 12, clamped by Math.Min.
                     int numPasses = (int)Math.Ceiling(totalHeight / tool.Defaults.StepDown);
@@ -283,9 +283,9 @@ namespace lornenor.ToolPathGenerator
                     // least 2 passes when this branch runs.
                     for (int i = 0; i <= numPasses; i++)
                     {
-                        double existingHeight = Math.Min(tool.Defaults.StepDown * i, totalHeight);
+                        double passDepth = Math.Min(tool.Defaults.StepDown * i, totalHeight);
                         Transform moveTransform = Transform.Translation(
-                            moveVec + heightVec * existingHeight);
+                            moveVec + heightVec * passDepth);
 
                         var curveListCopy = new List<Curve>();
                         foreach (var crv in finalCurveList)
@@ -444,7 +444,7 @@ namespace lornenor.ToolPathGenerator
             double plateauArea = Math.Abs(AreaMassProperties.Compute(outerBoundary)?.Area ?? 0.0);
 
             // 2. Generate Ring Offsets (At least 1 ring)
-            var acceptedRingsTemp = new List<Curve>();
+            var acceptedRings = new List<Curve>();
             Curve currentCurve = bossCurve;
             // The union with the plateau edge is the clipping region. The boss curve normally lies
             // inside it, so the union is the plateau outline.
@@ -477,7 +477,7 @@ namespace lornenor.ToolPathGenerator
                     if (Math.Abs(AreaMassProperties.Compute(currentCurve)?.Area ?? 0.0) >= plateauArea)
                         break;
 
-                    acceptedRingsTemp.Add(currentCurve);
+                    acceptedRings.Add(currentCurve);
                 }
                 else
                 {
@@ -494,7 +494,7 @@ namespace lornenor.ToolPathGenerator
                             if (ic.IsClosed)
                                 closed.Add(ic);
 
-                    acceptedRingsTemp.AddRange(closed);
+                    acceptedRings.AddRange(closed);
 
                     double maxArea = closed.Count > 0 ? closed.Max(c => Math.Abs(AreaMassProperties.Compute(c)?.Area ?? 0)) : 0;
                     // A 2% tolerance stops once a clipped ring effectively fills the plateau. For
@@ -505,7 +505,7 @@ namespace lornenor.ToolPathGenerator
             }
 
             // 3. Apply Small Area Filter and Inner Boundary Difference filters
-            foreach (Curve isoCrv in acceptedRingsTemp)
+            foreach (Curve isoCrv in acceptedRings)
             {
                 var amp = AreaMassProperties.Compute(isoCrv);
                 if (amp != null && Math.Abs(amp.Area) >= SmallestArea)
