@@ -6,7 +6,7 @@ namespace lornenor.Utilities
     public static class MaterialBoxAnalyzer
     {
         /// <summary>
-        /// Maps the world-aligned box's three extents to length, width and thickness, always taking
+        /// Maps the world-aligned box's three extents to width, length and thickness, always taking
         /// the smallest extent as thickness.
         /// </summary>
         public static lornenor.DataModels.MaterialDef Analyze(Brep materialBox, int origin = 5)
@@ -14,35 +14,35 @@ namespace lornenor.Utilities
             if (materialBox == null) throw new System.ArgumentNullException("materialBox");
 
             BoundingBox bbox = materialBox.GetBoundingBox(true);
-            double width = bbox.Max.X - bbox.Min.X;
-            double depth = bbox.Max.Y - bbox.Min.Y;
-            double height = bbox.Max.Z - bbox.Min.Z;
+            double sizeX = bbox.Max.X - bbox.Min.X;
+            double sizeY = bbox.Max.Y - bbox.Min.Y;
+            double sizeZ = bbox.Max.Z - bbox.Min.Z;
 
-            double length, thickness, width_actual;
-            // With ties, earlier branches win; for example a 600x400x18 box gives length 600,
-            // width 400, thickness 18.
-            if (height <= width && height <= depth)
+            double width, thickness, length;
+            // With ties, earlier branches win; for example a 600x400x18 box gives width 600,
+            // length 400, thickness 18.
+            if (sizeZ <= sizeX && sizeZ <= sizeY)
             {
-                length = width;
-                width_actual = depth;
-                thickness = height;
+                width = sizeX;
+                length = sizeY;
+                thickness = sizeZ;
             }
-            else if (depth <= width && depth <= height)
+            else if (sizeY <= sizeX && sizeY <= sizeZ)
             {
-                length = width;
-                width_actual = height;
-                thickness = depth;
+                width = sizeX;
+                length = sizeZ;
+                thickness = sizeY;
             }
             else
             {
-                // Reached only when X is the strict smallest extent; length then comes from Y and
-                // width from Z, regardless of which is larger.
-                length = depth;
-                width_actual = height;
-                thickness = width;
+                // Reached only when X is the strict smallest extent; width then comes from Y and
+                // length from Z, regardless of which is larger.
+                width = sizeY;
+                length = sizeZ;
+                thickness = sizeX;
             }
 
-            return new lornenor.DataModels.MaterialDef(length, width_actual, thickness, origin);
+            return new lornenor.DataModels.MaterialDef(width, length, thickness, origin);
         }
     }
 }
