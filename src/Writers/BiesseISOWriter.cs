@@ -626,7 +626,7 @@ namespace lornenor.Writers
 
             sb.AppendLine("; GEOMETRIA DEL TAGLIO");
             // Any B that is not within 0.01° of 90 counts as an angled cut. The Y travel is then
-            // Z·cot(B). With B 45° and the fixed 34 mm first move, xInit is 34.000.
+            // Z·cot(B). With B 45° and the fixed 34 mm first move, yInit is 34.000.
             bool isAngledCut = Math.Abs(op.BAngle - 90) > 0.01;
             double passDepth = op.DepthPerPass;
 
@@ -637,25 +637,25 @@ namespace lornenor.Writers
                 // blade.
                 double cotB = Math.Abs(tanB) < 1e-9 ? 0.0 : 1.0 / tanB;
                 double zInit = 34.0;
-                double xInit = zInit * cotB;
-                sb.AppendLine($"N{_lineNum} G1 YI={F3(xInit)} ZI={F3(zInit)} F={F1(plunge)}");
+                double yInit = zInit * cotB;
+                sb.AppendLine($"N{_lineNum} G1 YI={F3(yInit)} ZI={F3(zInit)} F={F1(plunge)}");
                 _lineNum += 10;
 
                 double zPass = passDepth;
-                double xPass = zPass * cotB;
-                sb.AppendLine($"N{_lineNum} G1 YI={F3(xPass)} ZI={F3(zPass)}");
+                double yPass = zPass * cotB;
+                sb.AppendLine($"N{_lineNum} G1 YI={F3(yPass)} ZI={F3(zPass)}");
                 _lineNum += 10;
                 sb.AppendLine($"N{_lineNum} G1 XI={F1(op.DDX)}*PAA F={F1(feed)}");
                 _lineNum += 10;
-                sb.AppendLine($"N{_lineNum} G1 YI={F3(xPass)} ZI={F3(zPass)} F={F1(plunge)}");
+                sb.AppendLine($"N{_lineNum} G1 YI={F3(yPass)} ZI={F3(zPass)} F={F1(plunge)}");
                 _lineNum += 10;
                 sb.AppendLine($"N{_lineNum} G1 XI=-{F1(op.DDX)}*PAA F={F1(feed)}");
                 _lineNum += 10;
                 // Backs out both passes at once, twice the single-pass travel. The line after it
                 // undoes the first 34 mm move, so the net Z travel over the cut is zero.
-                sb.AppendLine($"N{_lineNum} G1 YI={F3(-xPass * 2)} ZI={F3(-zPass * 2)} F={F1(plunge)}");
+                sb.AppendLine($"N{_lineNum} G1 YI={F3(-yPass * 2)} ZI={F3(-zPass * 2)} F={F1(plunge)}");
                 _lineNum += 10;
-                sb.AppendLine($"N{_lineNum} G1 YI={F3(-xInit)} ZI={F3(-zInit)}");
+                sb.AppendLine($"N{_lineNum} G1 YI={F3(-yInit)} ZI={F3(-zInit)}");
             }
             else
             {
