@@ -42,7 +42,7 @@ namespace lornenor.Writers
         public string Generate()
         {
             // Build section contents for keys 01-05
-            var comments = new Dictionary<string, string>();
+            var sectionContents = new Dictionary<string, string>();
             string toolComment = string.Join("\n", _ops.GetToolNames());
 
             // Every station gets the same PARAMETRI and tool list. The sections that differ are
@@ -51,28 +51,28 @@ namespace lornenor.Writers
             for (int i = 1; i <= 5; i++)
             {
                 string key = i.ToString("D2");
-                comments["PARAMETRI" + key] = GenerateParametri();
-                comments["UTENSILI" + key] = toolComment;
+                sectionContents["PARAMETRI" + key] = GenerateParametri();
+                sectionContents["UTENSILI" + key] = toolComment;
 
                 switch (i)
                 {
-                    case 1: comments["CONTORNATURA" + key] = GenerateContornatura01(); break;
-                    case 2: comments["CONTORNATURA" + key] = GenerateContornatura02(); break;
-                    case 3: case 4: comments["CONTORNATURA" + key] = GenerateContornatura0304(); break;
+                    case 1: sectionContents["CONTORNATURA" + key] = GenerateContornatura01(); break;
+                    case 2: sectionContents["CONTORNATURA" + key] = GenerateContornatura02(); break;
+                    case 3: case 4: sectionContents["CONTORNATURA" + key] = GenerateContornatura0304(); break;
                     // Station 5 holds all the operation code. It also resets _lineNum and updates
                     // _previousToolName.
-                    case 5: comments["CONTORNATURA" + key] = GenerateContornatura05(); break;
+                    case 5: sectionContents["CONTORNATURA" + key] = GenerateContornatura05(); break;
                 }
 
-                comments["FORATURA" + key] = "";
-                comments["TABELLEFORI" + key] = "";
-                comments["LABELC" + key] = (i == 5) ? GenerateLabelC05() : "";
-                comments["LABELF" + key] = "";
-                comments["CONFASSIST" + key] = "";
-                comments["ATTREZZAGGIO" + key] = (i == 1 && !string.IsNullOrEmpty(_attrezzaggioTemplate))
+                sectionContents["FORATURA" + key] = "";
+                sectionContents["TABELLEFORI" + key] = "";
+                sectionContents["LABELC" + key] = (i == 5) ? GenerateLabelC05() : "";
+                sectionContents["LABELF" + key] = "";
+                sectionContents["CONFASSIST" + key] = "";
+                sectionContents["ATTREZZAGGIO" + key] = (i == 1 && !string.IsNullOrEmpty(_attrezzaggioTemplate))
                     ? _attrezzaggioTemplate : "";
-                comments["CUSTOMSEZ" + key] = "";
-                comments["SEIFERT" + key] = "";
+                sectionContents["CUSTOMSEZ" + key] = "";
+                sectionContents["SEIFERT" + key] = "";
             }
 
             // Build file head
@@ -83,7 +83,7 @@ namespace lornenor.Writers
 
             // The twelve characters match the D12 pointer width written later. Swapping a
             // placeholder for a pointer of any other width would shift every later section, so the
-            // offsets recorded in opSections would then point at the wrong place.
+            // offsets recorded in sectionOffsets would then point at the wrong place.
             const string dummy = "PLACEHOLDER_"; // 12-char placeholder, same width as the pointers
 
             for (int i = 1; i <= 5; i++)
@@ -105,7 +105,7 @@ namespace lornenor.Writers
                 sb.AppendLine();
             }
 
-            var opSections = new Dictionary<string, int>();
+            var sectionOffsets = new Dictionary<string, int>();
             string[] groupNames = { "PARAMETRI", "UTENSILI", "CONTORNATURA", "FORATURA",
                                      "TABELLEFORI", "LABELC", "LABELF", "CONFASSIST",
                                      "ATTREZZAGGIO", "CUSTOMSEZ", "SEIFERT" };
@@ -114,13 +114,13 @@ namespace lornenor.Writers
                 string key = i.ToString("D2");
                 foreach (string group in groupNames)
                 {
-                    string opKey = group + key;
+                    string sectionKey = group + key;
                     // The offset is taken before the "[KEY]" header line is written, so each
                     // pointer lands on the start of its section header. For example, if the text
                     // so far is 1234 characters long, the pointer is written as 000000001234.
-                    opSections[opKey] = sb.Length;
-                    sb.AppendLine("[" + opKey + "]");
-                    string content = comments.ContainsKey(opKey) ? comments[opKey] : "";
+                    sectionOffsets[sectionKey] = sb.Length;
+                    sb.AppendLine("[" + sectionKey + "]");
+                    string content = sectionContents.ContainsKey(sectionKey) ? sectionContents[sectionKey] : "";
                     if (!string.IsNullOrEmpty(content))
                         sb.AppendLine(content);
                     sb.AppendLine("%");
@@ -138,12 +138,12 @@ namespace lornenor.Writers
                 string key = i.ToString("D2");
                 foreach (string group in groupNames)
                 {
-                    string opKey = group + key;
-                    if (!opSections.ContainsKey(opKey)) continue;
+                    string sectionKey = group + key;
+                    if (!sectionOffsets.ContainsKey(sectionKey)) continue;
 
                     // "D12" pads to at least twelve digits. That matches the placeholder width for
                     // any offset below 10^12.
-                    string ptr = opSections[opKey].ToString("D12");
+                    string ptr = sectionOffsets[sectionKey].ToString("D12");
                     string stationHeader = "[CENTRO" + key + "]";
                     int stationIdx = isoText.IndexOf(stationHeader);
                     if (stationIdx < 0) continue;
