@@ -148,7 +148,6 @@ namespace lornenor.Writers
                     int stationIdx = isoText.IndexOf(stationHeader);
                     if (stationIdx < 0) continue;
 
-                    int searchStart = stationIdx;
                     string dummyLine = group + "=" + dummy;
                     string ptrLine = group + "=" + ptr;
                     // The search starts at this station's header. Each station block lists every
@@ -156,7 +155,7 @@ namespace lornenor.Writers
                     // line that belongs to this station. The group order in the header block
                     // differs from groupNames, but lines are found by name, so that difference
                     // does not matter.
-                    int lineIdx = isoText.IndexOf(dummyLine, searchStart);
+                    int lineIdx = isoText.IndexOf(dummyLine, stationIdx);
                     if (lineIdx >= 0)
                         isoText = isoText.Substring(0, lineIdx) + ptrLine + isoText.Substring(lineIdx + dummyLine.Length);
                 }
