@@ -65,10 +65,9 @@ namespace lornenor.Utilities
                     // Advance currentPos to end of last sorted operation
                     if (sorted.Count > 0)
                     {
-                        Point3d lastPos = GetOperationPosition(sorted[sorted.Count - 1]);
                         // The next tool group, and the next type, start from where this group
                         // ended, so travel carries over between groups.
-                        currentPos = lastPos;
+                        currentPos = GetOperationPosition(sorted[sorted.Count - 1]);
                     }
                 }
             }
