@@ -19,7 +19,7 @@ namespace lornenor.Utilities
             if (ops == null || ops.Count <= 1)
                 return ops ?? new List<FabOperation>();
 
-            // Step 1 & 2 combined: group by type, then nearest-neighbor sort each group
+            // Group by type, then nearest-neighbor sort each group
             var byType = new Dictionary<int, List<FabOperation>>
             {
                 { 0, new List<FabOperation>() }, { 1, new List<FabOperation>() },
