@@ -32,7 +32,7 @@ namespace lornenor.Utilities
         /// boundary curve, then returns the pair of opposite sides that lie near horizontal, higher
         /// one first.
         /// </summary>
-        public static List<Line> SelectSawCutLinesBoundingBox(BrepFace baseFace, Brep brep, Brep OriginalBrep)
+        public static List<Line> SelectSawCutLinesBoundingBox(BrepFace baseFace, Brep brep, Brep originalBrep)
         {
             double u = baseFace.Domain(0).Mid;
             double v = baseFace.Domain(1).Mid;
@@ -47,7 +47,7 @@ namespace lornenor.Utilities
             var jointBrep = baseFace.UnderlyingSurface().ToBrep();
             var scaleXform = Transform.Scale(pt, 10.0);
             jointBrep.Transform(scaleXform);
-            if (Rhino.Geometry.Intersect.Intersection.BrepBrep(jointBrep, OriginalBrep, 0.001, out Curve[] intersectionCurves, out Point3d[] _)
+            if (Rhino.Geometry.Intersect.Intersection.BrepBrep(jointBrep, originalBrep, 0.001, out Curve[] intersectionCurves, out Point3d[] _)
                 && intersectionCurves != null && intersectionCurves.Length > 0)
             {
                 Curve jointCurve = null;
@@ -207,9 +207,9 @@ namespace lornenor.Utilities
                 double z1 = (selectedLines[1].From.Z + selectedLines[1].To.Z) * 0.5;
                 if (z1 > z0)
                 {
-                    var sp = selectedLines[0];
+                    var swap = selectedLines[0];
                     selectedLines[0] = selectedLines[1];
-                    selectedLines[1] = sp;
+                    selectedLines[1] = swap;
                 }
             }
 
