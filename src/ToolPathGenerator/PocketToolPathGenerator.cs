@@ -11,8 +11,8 @@ using System.Linq;
 namespace lornenor.ToolPathGenerator
 {
     /// <summary>
-    /// ポケット加工処理を担当するクラス（分離版）
-    /// Straight/Inclined/Flat の場合のみ従来の処理を維持し、それ以外は現状維持
+    /// ポケット加工処理を担当するクラス
+    /// Straight/Inclined で底面が Flat の場合のみ経路を生成する
     /// </summary>
     public class PocketToolPathGenerator
     {
@@ -59,7 +59,7 @@ namespace lornenor.ToolPathGenerator
 
         /// <summary>
         /// ポケット加工パスを生成する
-        /// Straight/Inclined/Flat の場合のみ従来の処理を維持、それ以外は現状維持
+        /// Straight/Inclined で底面が Flat の場合のみ経路を生成する
         /// </summary>
         public void GenerateToolPath()
         {
